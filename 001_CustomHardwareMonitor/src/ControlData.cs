@@ -1,0 +1,140 @@
+using CustomHardwareMonitorLib;
+using CustomHardwareMonitorLib.Plugin;
+using OpenHardwareMonitor.Hardware;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace CustomHardwareMonitor
+{
+    /// <summary>
+    /// Layout record of one widget, written and read with XmlSerializer; its public fields are what
+    /// gets saved.
+    /// </summary>
+    public class ControlData
+    {
+        /// <summary>
+        /// Each record built for a user control adds that control's type here, duplicates included;
+        /// this list is not saved.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore] public static List<Type> Types = new List<Type>();
+
+        public double Left;
+        public double Top;
+        public List<ValueData> valueDatas;
+        public string TypeString;
+        public System.Guid id;
+        public HardwareInfo HardwareInfo;
+        public double Height;
+        public double Width;
+        /// <summary>
+        /// These defaults stay in place for widgets that do not implement IFontControl.
+        /// </summary>
+        public string FontName = "Meiryo UI";
+        /// <summary>
+        /// OpenType weight; 700 is bold.
+        /// </summary>
+        public int FontWeightValue = 700;
+        public string FontStyleString = "Normal";
+        public double FontSize = 12;
+        public string StringData = "";
+
+        internal ControlData(IMoveControl Trget, string data)
+        {
+            if (Trget is UserControl)
+            {
+                Types.Add(Trget.GetType());
+                UserControl userControl = (UserControl)Trget;
+                TypeString = Trget.GetType().FullName;
+                // This is the type's GUID, so every widget of one type shares it.
+                id = Trget.GetType().GUID;
+                Height = userControl.Height;
+                Width = userControl.Width;
+                if (Trget is IValueControl)
+                {
+                    IValueControl valueControl = (IValueControl)Trget;
+                    // Holds the control's own list, not a copy, so later threshold edits show up
+                    // in this record.
+                    this.valueDatas = valueControl.ColorChenge;
+                    valueDatas = valueControl.ColorChenge;
+                    this.HardwareInfo =((CustomHardwareMonitorLib.Plugin.IValueControl)Trget).InfoData as HardwareInfo;
+                }
+                if (Trget is IFontControl)
+                {
+                    // Stored as a path from FontManager. Load treats exactly "Meiryo UI" as a
+                    // family name and any other value as a path under ThisDirectryPath.
+                    this.FontName = FontManager.GetFontPath(((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontFamily);
+                    this.FontWeightValue = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontWeight.ToOpenTypeWeight();
+                    this.FontStyleString = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontStyle.ToString();
+                    this.FontSize = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontSize;
+                }
+                StringData = data;
+                // Canvas.GetLeft and GetTop give NaN for a control never positioned on a canvas.
+                Left = Canvas.GetLeft(userControl);
+                Top = Canvas.GetTop(userControl);
+            }
+        }
+
+        private ControlData()
+        {
+
+        }
+
+        internal IMoveControl Load(List<PluginAssemblyData> pluginAssemblyDatas)
+        {
+            IMoveControl valueControl = DllClass.GetValueControl(TypeString, DllClass.PlugInToDlls(pluginAssemblyDatas));
+            if (valueControl == null)
+            {
+                // A type name that fails to resolve is retried with CustomMonitor replaced by
+                // CustomHardwareMonitor.
+                valueControl = DllClass.GetValueControl(TypeString.Replace("CustomMonitor","CustomHardwareMonitor"), DllClass.PlugInToDlls(pluginAssemblyDatas));
+            }
+            if (valueControl is IValueControl)
+            {
+                ((IValueControl)valueControl).ColorChenge = valueDatas;
+                ((IValueControl)valueControl).InfoData = HardwareInfo;
+            }
+            if (valueControl is IFontControl)
+            {
+
+                if ("Meiryo UI" == FontName)
+                {
+                    ((IFontControl)valueControl).FontFamily = new FontFamily(FontName);
+                }
+                else
+                {
+                    ((IFontControl)valueControl).FontFamily = new FontFamily(MainWindow.ThisDirectryPath + FontName);
+                }
+                ((IFontControl)valueControl).FontWeight = System.Windows.FontWeight.FromOpenTypeWeight(FontWeightValue);
+                // Any style string other than Oblique or Italic loads as Normal;
+                // FontStyle.ToString writes one of these three names.
+                System.Windows.FontStyle fontStyle = System.Windows.FontStyles.Normal;
+                switch (FontStyleString)
+                {
+                    case "Normal":
+                        fontStyle = System.Windows.FontStyles.Normal;
+                        break;
+                    case "Oblique":
+                        fontStyle = System.Windows.FontStyles.Oblique;
+                        break;
+                    case "Italic":
+                        fontStyle = System.Windows.FontStyles.Italic;
+                        break;
+                }
+                ((IFontControl)valueControl).FontStyle = fontStyle;
+                ((IFontControl)valueControl).FontSize = FontSize;
+            }
+            ((UserControl)valueControl).Height = Height;
+            ((UserControl)valueControl).Width = Width;
+            valueControl.Data = StringData;
+            return valueControl;
+        }
+
+        internal void Setting(string data)
+        {
+            StringData = data;
+        }
+    }
+}

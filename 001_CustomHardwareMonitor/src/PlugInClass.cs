@@ -1,0 +1,322 @@
+using CustomHardwareMonitorLib.Plugin;
+using Mono.Cecil;
+using Mono.Cecil.Cil;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.MetadataServices;
+using System.Text.RegularExpressions;
+using System.Windows;
+using Application = System.Windows.Application;
+using IAssemblyResolver = Mono.Cecil.IAssemblyResolver;
+
+namespace CustomHardwareMonitor
+{
+    partial class PlugInClass
+    {
+        /// <summary>
+        /// These are the allow lists read by TypeBaseCheck. UseNameSpace and UseClassName admit a
+        /// base type from outside the plugins. CanNotUseClassName still rejects the type that
+        /// derives from it.
+        /// </summary>
+        public IList<string> UseClassName { get; set; } = new List<string>();
+        public IList<string> UseNameSpace { get; set; } = new List<string>();
+        public IList<string> CanNotUseClassName { get; set; } = new List<string>();
+        /// <summary>
+        /// Strips generic arity markers so names match the lists, e.g. "Ns.Box`1" becomes "Ns.Box".
+        /// Replace removes at most 100 occurrences.
+        /// </summary>
+        Regex ChengeNum = new Regex("`\\d+");
+        /// <summary>
+        /// A method whose full name is a key here skips CheckMethod in CheckDll.
+        /// </summary>
+        Dictionary<string, MethodReference> OKMethod = new Dictionary<string, MethodReference>();
+
+        Dictionary<string, MethodReference> MethodD = new Dictionary<string, MethodReference>();
+
+        Dictionary<string, TypeDefinition> TypeReferences = new Dictionary<string, TypeDefinition>();
+        
+        private bool _CanUsePInvoke;
+        public bool CanUsePInvoke
+        {
+            get { return _CanUsePInvoke; }
+            set
+            {
+                _CanUsePInvoke = value;
+                // Turning this on reruns LoadDll over the last file paths and discards the
+                // returned types. After a stream-based call _Path is empty, so nothing is loaded.
+                if (value)
+                {
+                    LoadDll(_Path);
+                }
+            }
+        }
+
+        Dictionary<string, TypeReference> OKTypeReferences = new Dictionary<string, TypeReference>();
+
+        string[] _Path = new string[0];
+        Stream[] _Streams= new Stream[0];
+
+        /// <summary>
+        /// Walks the base chain through types found in the plugins, and a type with no base passes.
+        /// The first base outside the plugins must be allowed by namespace or by arity-stripped
+        /// name. The type deriving from it must not be in CanNotUseClassName.
+        /// </summary>
+        bool TypeBaseCheck(TypeDefinition typeDefinition)
+        {
+            if (typeDefinition.BaseType == null)
+            {
+                return true;
+            }
+
+            if (TypeReferences.ContainsKey(typeDefinition.BaseType.FullName))
+            {
+                return TypeBaseCheck(TypeReferences[typeDefinition.BaseType.FullName]);
+            }
+
+            if (UseNameSpace.Contains(typeDefinition.BaseType.Namespace) || UseClassName.Contains(ChengeNum.Replace(typeDefinition.BaseType.FullName,"",100)))
+            {
+                if (!CanNotUseClassName.Contains(ChengeNum.Replace(typeDefinition.FullName, "",100)))
+                {
+                    return true;
+                }
+                return false;
+            }
+            return false;
+        }
+
+        // ファイルがすべて適正かをだす
+        public bool CheckDll(params string[] Path)
+        {
+            // Every file is read before any check runs, so a base type defined in another given
+            // file is found. Returns false at the first type or method that fails.
+            _Streams = new Stream[0];
+            _Path = Path;
+
+            TypeReferences.Clear();
+            MethodD.Clear();
+            OKMethod.Clear();
+            for (int I = 0; I < Path.Length; I++)
+            {
+                // Each file gets a resolver that also searches its own folder, so assemblies
+                // placed beside the plugin can be resolved.
+                IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
+                (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
+
+                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver }).MainModule.Types;
+
+                for (int J = 0; J < typeReferences.Count; J++)
+                {
+                    // Add throws if two given assemblies define the same type or method full name.
+                    // Only top-level types are collected here.
+                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
+                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    {
+                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                    }
+                }
+            }
+
+            // クラスの派生元が適正かをだす
+            foreach (var item in TypeReferences)
+            {
+                // All base checks finish before any method check starts.
+                if (!TypeBaseCheck(item.Value))
+                {
+                    return false;
+                }
+            }
+
+            foreach (var item in MethodD)
+            {
+                if (!OKMethod.ContainsKey(item.Key) && !CheckMethod(item.Value))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        public string CheckDll(params Stream[] streams)
+        {
+            // Runs the same checks as the path overload. It returns null when everything passes,
+            // otherwise a message naming the first failing type or method.
+            _Streams = streams;
+            _Path = new string[0];
+
+            TypeReferences.Clear();
+            MethodD.Clear();
+            OKMethod.Clear();
+            // InMemory reads each stream fully while the assembly is loaded.
+            ReaderParameters readerParameters = new ReaderParameters(ReadingMode.Deferred) { InMemory = true };
+
+            for (int I = 0; I < streams.Length; I++)
+            {
+                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I], readerParameters).MainModule.Types;
+
+                for (int J = 0; J < typeReferences.Count; J++)
+                {
+                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
+                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    {
+                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                    }
+                }
+            }
+
+            // クラスの派生元が適正かをだす
+            foreach (var item in TypeReferences)
+            {
+                if (!TypeBaseCheck(item.Value))
+                {
+                    return item.Value.FullName+ "の派生元クラスが不正です";
+                }
+            }
+
+            foreach (var item in MethodD)
+            {
+                if (!OKMethod.ContainsKey(item.Key) && !CheckMethod(item.Value))
+                {
+                    return item.Value.FullName+ "のメソッドの呼び出しが不正です";
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Loads each type whose base chain passes and whose methods all pass CheckMethod. A
+        /// failing type is left out instead of stopping the load. Top-level types and one level of
+        /// nested types are collected.
+        /// </summary>
+        public IList<Type> LoadDll(params string[] Path)
+        {
+            _Path = Path;
+            TypeReferences.Clear();
+            MethodD.Clear();
+            OKMethod.Clear();
+            for (int I = 0; I < Path.Length; I++)
+            {
+                IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
+                (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
+
+                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver }).MainModule.Types;
+
+                for (int J = 0; J < typeReferences.Count; J++)
+                {
+                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
+                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    {
+                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                    }
+                    // Nested types share the dictionaries with top-level ones, so a duplicate full
+                    // name throws here as well.
+                    for (int j = 0; j < typeReferences[J].NestedTypes.Count; j++)
+                    {
+                        TypeReferences.Add(typeReferences[J].NestedTypes[j].FullName, typeReferences[J].NestedTypes[j]);
+                        for (int u = 0; u < typeReferences[J].NestedTypes[j].Methods.Count; u++)
+                        {
+                            MethodD.Add(typeReferences[J].NestedTypes[j].Methods[u].FullName, typeReferences[J].NestedTypes[j].Methods[u]);
+                        }
+                    }
+                }
+            }
+
+            List<Type> Types = new List<Type>();
+            // クラスの派生元が適正かをだす
+            foreach (var item in TypeReferences)
+            {
+                if (TypeBaseCheck(item.Value))
+                {
+                    bool ok = true;
+                    foreach (var item1 in item.Value.Methods)
+                    {
+                        // The loop keeps going after a failure. One failing method is enough to
+                        // exclude the type.
+                        if (!CheckMethod(item1))
+                        {
+                            ok = false;
+                        }
+                    }
+                    if (ok)
+                    {
+                        // GetType returns null when the name is not found, and such types are
+                        // skipped.
+                        Type type = Assembly.LoadFrom(item.Value.Module.FileName).GetType(item.Value.FullName);
+                        if (type != null)
+                        {
+                            Types.Add(type);
+                        }
+                    }
+                }
+            }
+            return Types;
+        }
+
+        public IList<Type> LoadDll(params Stream[] streams)
+        {
+            // Clearing _Path leaves CanUsePInvoke no file paths to reload.
+            _Streams= streams;
+            _Path = new string[0];
+                TypeReferences.Clear();
+            MethodD.Clear();
+            OKMethod.Clear();
+
+            for (int I = 0; I < streams.Length; I++)
+            {
+
+                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I]).MainModule.Types;
+
+                for (int J = 0; J < typeReferences.Count; J++)
+                {
+                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
+                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    {
+                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                    }
+                    for (int j = 0; j < typeReferences[J].NestedTypes.Count; j++)
+                    {
+                        TypeReferences.Add(typeReferences[J].NestedTypes[j].FullName, typeReferences[J].NestedTypes[j]);
+                        for (int u = 0; u < typeReferences[J].NestedTypes[j].Methods.Count; u++)
+                        {
+                            MethodD.Add(typeReferences[J].NestedTypes[j].Methods[u].FullName, typeReferences[J].NestedTypes[j].Methods[u]);
+                        }
+                    }
+                }
+            }
+
+            List<Type> Types = new List<Type>();
+            // クラスの派生元が適正かをだす
+            foreach (var item in TypeReferences)
+            {
+                if (TypeBaseCheck(item.Value))
+                {
+                    bool ok = true;
+                    foreach (var item1 in item.Value.Methods)
+                    {
+                        if (!CheckMethod(item1))
+                        {
+                            ok = false;
+                        }
+                    }
+                    if (ok)
+                    {
+                        Type type = Assembly.LoadFrom(item.Value.Module.FileName).GetType(item.Value.FullName);
+                        if (type != null)
+                        {
+                            Types.Add(type);
+                        }
+                    }
+                }
+            }
+            return Types;
+        }
+    }
+}
