@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using CustomHardwareMonitor.Commands;
 using System.Diagnostics;
 
 namespace CustomHardwareMonitor

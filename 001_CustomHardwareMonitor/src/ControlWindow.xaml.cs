@@ -1,7 +1,5 @@
-using CustomHardwareMonitor.Plugin;
 using CustomHardwareMonitorLib;
 using CustomHardwareMonitorLib.Plugin;
-using CustomHardwareMonitorLib.Plugin.Util;
 using Newtonsoft.Json;
 using OpenHardwareMonitor.Hardware;
 using System;
@@ -12,7 +10,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CustomHardwareMonitor.PlugIns;
 using CustomHardwareMonitor.Controls;
 
 namespace CustomHardwareMonitor

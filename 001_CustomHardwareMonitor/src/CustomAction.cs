@@ -10,7 +10,8 @@ namespace CustomHardwareMonitor
     /// <summary>
     /// プロジェクトインストーラ1
     /// </summary>
-    class CustomAction : Installer
+    [RunInstaller(true)]
+    public class CustomAction : Installer
     {
 
         /// <summary>

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
 
-using CustomHardwareMonitor.Save;
 
 using CustomHardwareMonitorLib;
 using CustomHardwareMonitorLib.Plugin;

@@ -318,5 +318,54 @@ namespace CustomHardwareMonitor
             }
             return Types;
         }
+
+        /// <summary>
+        /// A P/Invoke method passes only while CanUsePInvoke is set, and a method without a body
+        /// passes. Every method that the body calls, creates or takes the address of must belong
+        /// to the checked plug-ins (it is checked in its own turn) or to an allowed type.
+        /// </summary>
+        bool CheckMethod(MethodReference methodReference)
+        {
+            MethodDefinition method = methodReference.Resolve();
+            if (method == null || (method.IsPInvokeImpl && !CanUsePInvoke))
+            {
+                return false;
+            }
+            if (method.HasBody)
+            {
+                foreach (Instruction instruction in method.Body.Instructions)
+                {
+                    Code code = instruction.OpCode.Code;
+                    if ((code == Code.Call || code == Code.Callvirt || code == Code.Newobj || code == Code.Ldftn || code == Code.Ldvirtftn)
+                        && !CheckType(((MethodReference)instruction.Operand).DeclaringType))
+                    {
+                        return false;
+                    }
+                }
+            }
+            OKMethod[method.FullName] = methodReference;
+            return true;
+        }
+
+        /// <summary>
+        /// Generic instances and arrays are judged by their element type. An outside type is
+        /// allowed by the namespace of its outermost type or by its arity-stripped full name
+        /// (nested as Outer/Inner), unless that name is in CanNotUseClassName.
+        /// </summary>
+        bool CheckType(TypeReference typeReference)
+        {
+            TypeReference type = typeReference.GetElementType();
+            if (TypeReferences.ContainsKey(type.FullName))
+            {
+                return true;
+            }
+            TypeReference outer = type;
+            while (outer.DeclaringType != null)
+            {
+                outer = outer.DeclaringType;
+            }
+            string name = ChengeNum.Replace(type.FullName, "", 100);
+            return (UseNameSpace.Contains(outer.Namespace) || UseClassName.Contains(name)) && !CanNotUseClassName.Contains(name);
+        }
     }
 }

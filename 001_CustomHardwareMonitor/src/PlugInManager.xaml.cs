@@ -205,6 +205,11 @@ namespace CustomHardwareMonitor
 			MainData = mainData;
 			Setting();
 			InitializeComponent();
+			// The list shares its indexes with MainData.PluginAssemblyDatas.
+			foreach (PluginAssemblyData item in MainData.PluginAssemblyDatas)
+			{
+				DllsName.Items.Add(item.Name);
+			}
 		}
 
 		void SetAssembly(string path)
@@ -352,6 +357,7 @@ namespace CustomHardwareMonitor
 				if (MainData.PluginAssemblyDatas[i].PlugInData.PlugInGuid.ToString() == Assm.PlugInData.PlugInGuid.ToString())
 				{
 					MainData.PluginAssemblyDatas.RemoveAt(i);
+					DllsName.Items.RemoveAt(i);
 					break;
 				}
 			}

@@ -27,7 +27,8 @@ namespace AutoOpen
                 for (int i = 0; i < files.Count; i++)
                 {
                     // Looks for the executable beside this helper, not in the working directory.
-                    Process.Start(Path.Combine(Directory.GetParent(Assembly.GetEntryAssembly().Location).FullName, "CustomHardwareMonitor.exe"), files[i]);
+                    // The path is quoted so a path with a space arrives as one argument.
+                    Process.Start(Path.Combine(Directory.GetParent(Assembly.GetEntryAssembly().Location).FullName, "CustomHardwareMonitor.exe"), "\"" + files[i] + "\"");
                 }
             }
         }

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Xml.Serialization;
 
-namespace AutoOpen
+namespace CustomHardwareMonitor
 {
     internal static class XMLClass
     {
