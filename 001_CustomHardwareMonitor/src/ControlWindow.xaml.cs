@@ -600,6 +600,7 @@ namespace CustomHardwareMonitor
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
             MainWindow.Topmost = (bool)((CheckBox)sender).IsChecked;
+            MainWindow.MainData.TopMost = MainWindow.Topmost;
         }
 
         private void Transparency1_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -1,0 +1,376 @@
+using CustomHardwareMonitorLib.Plugin;
+using OpenHardwareMonitor.Hardware;
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.IO.Compression;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace CustomHardwareMonitor
+{
+    /// <summary>
+    /// MainWindow.xaml の相互作用ロジック
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// Every hardware group is on. It is opened before any layout is read, since HardwareInfo
+        /// takes it in its constructor.
+        /// </summary>
+        internal static Computer computer;
+        /// <summary>
+        /// The full path of the open layout file (.cmoni).
+        /// </summary>
+        internal static string ThisFilePath;
+        /// <summary>
+        /// The work folder that holds the open layout's own files, with no trailing separator.
+        /// </summary>
+        internal static string ThisDirectryPath;
+        /// <summary>
+        /// Where plug-ins are installed.
+        /// </summary>
+        internal static string DllsDirectory;
+        /// <summary>
+        /// While false, closing asks nothing.
+        /// </summary>
+        internal static bool CloseOk = true;
+
+        internal MainData MainData;
+        /// <summary>
+        /// MainData as XML, taken after SaveSetting at load and at each save. The editor compares
+        /// it with the current data to find unsaved changes.
+        /// </summary>
+        internal string NowData;
+        /// <summary>
+        /// True once the layout is loaded.
+        /// </summary>
+        internal bool TaskEnd;
+        /// <summary>
+        /// Ends the update loop.
+        /// </summary>
+        internal bool loopEnd;
+        internal HardwareInfo HardwareInfo;
+
+        private ControlWindow controlWindow;
+        private UserControl dragControl;
+        private Point dragPoint;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            ThisFilePath = Path.GetFullPath(App.Args[0]);
+            DllsDirectory = Path.Combine(App.AppDataPath, "PlugIns");
+            Directory.CreateDirectory(DllsDirectory);
+        }
+
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // A missing layout is first written from the default one, so the first run opens
+            // Default.cmoni.
+            if (!File.Exists(ThisFilePath))
+            {
+                File.WriteAllBytes(ThisFilePath, Properties.Resources.Default);
+            }
+            ThisDirectryPath = Path.Combine(Path.GetTempPath(), "CustomHardwareMonitor", Guid.NewGuid().ToString());
+            ZipFile.ExtractToDirectory(ThisFilePath, ThisDirectryPath);
+
+            computer = new Computer { MainboardEnabled = true, CPUEnabled = true, RAMEnabled = true, GPUEnabled = true, FanControllerEnabled = true, HDDEnabled = true };
+            await Task.Run(() => computer.Open());
+
+            MainData = XMLClass.LoadFromFile<MainData>(File.ReadAllText(Path.Combine(ThisDirectryPath, "MainData.xml")));
+            // A plug-in whose folder is gone comes back from the layout's own copy.
+            foreach (PluginAssemblyData plugin in MainData.PluginAssemblyDatas)
+            {
+                if (!Directory.Exists(plugin.Path))
+                {
+                    plugin.Path = Path.Combine(DllsDirectory, plugin.CopySourcePath);
+                    Directory.CreateDirectory(plugin.Path);
+                    foreach (string file in Directory.GetFiles(Path.Combine(ThisDirectryPath, "PlugIns", plugin.CopySourcePath)))
+                    {
+                        File.Copy(file, Path.Combine(plugin.Path, Path.GetFileName(file)), true);
+                    }
+                }
+            }
+            MainData.LoadSetting();
+            PlaceControls();
+            Setting();
+            MainData.SaveSetting();
+            NowData = XMLClass.SaveToFile(MainData);
+            TaskEnd = true;
+
+            // The readings are refreshed about once a second; the controls are set on this thread.
+            while (!loopEnd)
+            {
+                await Task.Run(() => computer.Accept(new UpdateVisitor()));
+                foreach (UserControl control in MainData.ValueControls)
+                {
+                    if (control is IValueControl valueControl)
+                    {
+                        ISensor sensor = (valueControl.InfoData as HardwareInfo)?.Sensor;
+                        if (sensor != null && sensor.Value.HasValue)
+                        {
+                            ControlMove.ChengeValue(valueControl, sensor.Value.Value);
+                        }
+                        else
+                        {
+                            valueControl.ValueNone();
+                        }
+                    }
+                }
+                await Task.Delay(1000);
+            }
+        }
+
+        /// <summary>
+        /// Puts MainData.ValueControls onto Move, each where it was saved.
+        /// </summary>
+        private void PlaceControls()
+        {
+            for (int i = 0; i < MainData.ValueControls.Count; i++)
+            {
+                Canvas.SetLeft(MainData.ValueControls[i], MainData.controlDatas[i].Left);
+                Canvas.SetTop(MainData.ValueControls[i], MainData.controlDatas[i].Top);
+                Move.Children.Add(MainData.ValueControls[i]);
+            }
+        }
+
+        /// <summary>
+        /// Applies MainData's window settings.
+        /// </summary>
+        internal void Setting()
+        {
+            WindowState = WindowState.Normal;
+            Width = MainData.Width;
+            Height = MainData.Height;
+            Left = MainData.X;
+            Top = MainData.Y;
+            Background = new SolidColorBrush(MainData.BackColor);
+            Opacity = MainData.Transparency;
+            Topmost = MainData.TopMost;
+            ShowInTaskbar = MainData.TaskBar;
+            EditButton.Visibility = MainData.VisibleButton ? Visibility.Visible : Visibility.Collapsed;
+            if (MainData.IsMax)
+            {
+                WindowState = WindowState.Maximized;
+            }
+        }
+
+        /// <summary>
+        /// Writes MainData into the layout file.
+        /// </summary>
+        internal void Save()
+        {
+            MainData.SaveSetting();
+            MainData.X = Left;
+            MainData.Y = Top;
+            MainData.Width = Width;
+            MainData.Height = Height;
+            MainData.IsMax = WindowState == WindowState.Maximized;
+            File.WriteAllText(Path.Combine(ThisDirectryPath, "MainData.xml"), XMLClass.SaveToFile(MainData));
+            string temp = ThisFilePath + ".tmp";
+            File.Delete(temp);
+            ZipFile.CreateFromDirectory(ThisDirectryPath, temp);
+            File.Copy(temp, ThisFilePath, true);
+            File.Delete(temp);
+            NowData = XMLClass.SaveToFile(MainData);
+        }
+
+        /// <summary>
+        /// Returns the controls to 1:1.
+        /// </summary>
+        internal void ScaleNone()
+        {
+            Move.LayoutTransform = Transform.Identity;
+        }
+
+        internal Color BackColor
+        {
+            set
+            {
+                Background = new SolidColorBrush(value);
+                MainData.BackColor = value;
+            }
+        }
+
+        internal bool Fixed
+        {
+            get { return MainData.Fixed; }
+            set { MainData.Fixed = value; }
+        }
+
+        internal bool Corner
+        {
+            get { return MainData.Corner; }
+            set { MainData.Corner = value; }
+        }
+
+        /// <summary>
+        /// Inserts the control at index into ValueControls, ValueNames and Move. The name is the
+        /// type's display name, made unique among ValueNames. A control that is no UserControl
+        /// gives null and nothing is inserted.
+        /// </summary>
+        internal string InsertControl(int index, IMoveControl control)
+        {
+            if (!(control is UserControl userControl))
+            {
+                return null;
+            }
+            string baseName = Attribute.GetCustomAttribute(control.GetType(), typeof(ControlAttribute)) is ControlAttribute attribute ? attribute.DisplayName : control.GetType().Name;
+            string name = baseName;
+            for (int i = 2; MainData.ValueNames.Contains(name); i++)
+            {
+                name = baseName + i;
+            }
+            MainData.ValueControls.Insert(index, userControl);
+            MainData.ValueNames.Insert(index, name);
+            Move.Children.Insert(index, userControl);
+            return name;
+        }
+
+        internal void ControlUpIndex(UserControl control)
+        {
+            SwapControl(MainData.ValueControls.IndexOf(control), MainData.ValueControls.IndexOf(control) - 1);
+        }
+
+        internal void ControlDownIndex(UserControl control)
+        {
+            SwapControl(MainData.ValueControls.IndexOf(control), MainData.ValueControls.IndexOf(control) + 1);
+        }
+
+        /// <summary>
+        /// Moves the control at index to other in ValueControls, ValueNames and the drawing order.
+        /// </summary>
+        private void SwapControl(int index, int other)
+        {
+            UserControl control = MainData.ValueControls[index];
+            string name = MainData.ValueNames[index];
+            MainData.ValueControls.RemoveAt(index);
+            MainData.ValueNames.RemoveAt(index);
+            Move.Children.Remove(control);
+            MainData.ValueControls.Insert(other, control);
+            MainData.ValueNames.Insert(other, name);
+            Move.Children.Insert(other, control);
+        }
+
+        internal void SelectControl(IMoveControl control)
+        {
+            foreach (UserControl item in MainData.ValueControls)
+            {
+                ((IMoveControl)item).Select = item == control;
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the controls on Move from MainData.
+        /// </summary>
+        internal void ReLoadControlOnly()
+        {
+            MainData.SaveSetting();
+            Move.Children.Clear();
+            MainData.ValueControls.Clear();
+            MainData.LoadSetting();
+            PlaceControls();
+        }
+
+        private void Edit_Click(object sender, RoutedEventArgs e)
+        {
+            OpenEdit();
+        }
+
+        internal void OpenEdit()
+        {
+            if (controlWindow != null)
+            {
+                controlWindow.Activate();
+                return;
+            }
+            controlWindow = new ControlWindow(computer, this);
+            controlWindow.Show();
+        }
+
+        /// <summary>
+        /// Leaves edit mode.
+        /// </summary>
+        internal void ControlClose()
+        {
+            controlWindow = null;
+            dragControl = null;
+            SelectControl(null);
+        }
+
+        private void End_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// While the editor is open, a click selects a control and a drag moves it.
+        /// </summary>
+        private void Move_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (controlWindow == null)
+            {
+                return;
+            }
+            DependencyObject element = e.OriginalSource as DependencyObject;
+            while (element != null && !(element is UserControl && MainData.ValueControls.Contains((UserControl)element)))
+            {
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
+            if (element == null)
+            {
+                return;
+            }
+            dragControl = (UserControl)element;
+            dragPoint = e.GetPosition(dragControl);
+            controlWindow.SelectChenge(dragControl);
+            Move.CaptureMouse();
+            e.Handled = true;
+        }
+
+        private void Move_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (dragControl == null)
+            {
+                return;
+            }
+            Point point = e.GetPosition(Move);
+            Canvas.SetLeft(dragControl, point.X - dragPoint.X);
+            Canvas.SetTop(dragControl, point.Y - dragPoint.Y);
+            controlWindow.ControlMove(dragControl);
+        }
+
+        private void Move_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            dragControl = null;
+            Move.ReleaseMouseCapture();
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            // The editor asks whether to save what is not saved yet.
+            if (CloseOk && controlWindow != null)
+            {
+                controlWindow.Close();
+            }
+            loopEnd = true;
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (computer != null)
+            {
+                computer.Close();
+            }
+            try
+            {
+                Directory.Delete(ThisDirectryPath, true);
+            }
+            catch { }
+        }
+    }
+}
