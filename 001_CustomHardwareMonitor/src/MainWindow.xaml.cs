@@ -1,14 +1,24 @@
+using CustomHardwareMonitor.Ipc;
+using CustomHardwareMonitor.Update;
 using CustomHardwareMonitorLib.Plugin;
 using OpenHardwareMonitor.Hardware;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media;
+using System.Xml.Linq;
 
 namespace CustomHardwareMonitor
 {
@@ -58,6 +68,15 @@ namespace CustomHardwareMonitor
         private ControlWindow controlWindow;
         private UserControl dragControl;
         private Point dragPoint;
+        /// <summary>
+        /// Width over height, kept while RatioRetention is set; taken in Setting.
+        /// </summary>
+        private double ratio = 1;
+        private bool ratioChenge;
+        /// <summary>
+        /// True while the window lies behind the desktop icons.
+        /// </summary>
+        private bool desktop;
 
         public MainWindow()
         {
@@ -69,6 +88,22 @@ namespace CustomHardwareMonitor
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // One instance per layout file: where the file's channel is taken, the instance that
+            // has it open is asked to open its editor, and this one ends.
+            try
+            {
+                App.ipcServer = new IpcServer(ThisFilePath);
+            }
+            catch (RemotingException)
+            {
+                App.ipcClient = new IpcClient(ThisFilePath);
+                App.ipcClient.RemoteObject.OpenEdit = DateTime.Now;
+                CloseOk = false;
+                Close();
+                return;
+            }
+            DateTime openEdit = App.ipcServer.RemoteObject.OpenEdit;
+
             // A missing layout is first written from the default one, so the first run opens
             // Default.cmoni.
             if (!File.Exists(ThisFilePath))
@@ -78,6 +113,12 @@ namespace CustomHardwareMonitor
             ThisDirectryPath = Path.Combine(Path.GetTempPath(), "CustomHardwareMonitor", Guid.NewGuid().ToString());
             ZipFile.ExtractToDirectory(ThisFilePath, ThisDirectryPath);
 
+            // The loading window's setting is read ahead, so that it shows while the hardware opens.
+            if ((bool?)XDocument.Load(Path.Combine(ThisDirectryPath, "MainData.xml")).Root.Element("VisibleLoadWindow") == true)
+            {
+                App.LoadingWindow = new LoadingWindow(this);
+                App.LoadingWindow.Show();
+            }
             computer = new Computer { MainboardEnabled = true, CPUEnabled = true, RAMEnabled = true, GPUEnabled = true, FanControllerEnabled = true, HDDEnabled = true };
             await Task.Run(() => computer.Open());
 
@@ -98,13 +139,29 @@ namespace CustomHardwareMonitor
             MainData.LoadSetting();
             PlaceControls();
             Setting();
+            DesktopSetting();
+            App.Administrator = MainData.Administrator;
+            // Open is set by the save before an elevated restart: the editor opens once.
+            bool open = MainData.Open;
+            MainData.Open = false;
             MainData.SaveSetting();
             NowData = XMLClass.SaveToFile(MainData);
             TaskEnd = true;
+            if (open)
+            {
+                OpenEdit();
+            }
+            CheckUpdate();
 
             // The readings are refreshed about once a second; the controls are set on this thread.
             while (!loopEnd)
             {
+                // Another launch of this file asks for the editor.
+                if (App.ipcServer.RemoteObject.OpenEdit != openEdit)
+                {
+                    openEdit = App.ipcServer.RemoteObject.OpenEdit;
+                    OpenEdit();
+                }
                 await Task.Run(() => computer.Accept(new UpdateVisitor()));
                 foreach (UserControl control in MainData.ValueControls)
                 {
@@ -156,6 +213,137 @@ namespace CustomHardwareMonitor
             if (MainData.IsMax)
             {
                 WindowState = WindowState.Maximized;
+            }
+            ratio = Width / Height;
+            ApplyScale(new Size(Width, Height));
+        }
+
+        /// <summary>
+        /// With Scale, the controls scale by the window size over BaseSize.
+        /// </summary>
+        private void ApplyScale(Size size)
+        {
+            if (MainData.Scale && MainData.BaseSize.Width > 0 && MainData.BaseSize.Height > 0)
+            {
+                Move.LayoutTransform = new ScaleTransform(size.Width / MainData.BaseSize.Width, size.Height / MainData.BaseSize.Height);
+            }
+        }
+
+        private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (MainData == null)
+            {
+                return;
+            }
+            // With RatioRetention, the side that was not dragged follows the other.
+            if (MainData.RatioRetention && !ratioChenge)
+            {
+                ratioChenge = true;
+                if (e.WidthChanged)
+                {
+                    Height = e.NewSize.Width / ratio;
+                }
+                else
+                {
+                    Width = e.NewSize.Height * ratio;
+                }
+                ratioChenge = false;
+            }
+            ApplyScale(e.NewSize);
+        }
+
+        /// <summary>
+        /// Desktop shows the window behind the desktop icons on screen Display, over its working
+        /// area while VisibleTaskBar, else over its whole bounds. Without it the window comes back
+        /// as a window of its own.
+        /// </summary>
+        private void DesktopSetting()
+        {
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            if (MainData.Desktop)
+            {
+                System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
+                System.Windows.Forms.Screen screen = screens[MainData.Display >= 0 && MainData.Display < screens.Length ? MainData.Display : 0];
+                System.Drawing.Rectangle area = MainData.VisibleTaskBar ? screen.WorkingArea : screen.Bounds;
+                System.Drawing.Rectangle virtualScreen = System.Windows.Forms.SystemInformation.VirtualScreen;
+                Win32.SetParent(handle, Win32.GetWorkerW());
+                // The WorkerW spans the virtual screen, so the position is taken from its corner.
+                Win32.SetWindowPos(handle, IntPtr.Zero, area.X - virtualScreen.X, area.Y - virtualScreen.Y, area.Width, area.Height, Win32.SWP_NOZORDER | Win32.SWP_NOACTIVATE);
+                desktop = true;
+            }
+            else if (desktop)
+            {
+                Win32.SetParent(handle, IntPtr.Zero);
+                desktop = false;
+                Setting();
+            }
+        }
+
+        /// <summary>
+        /// Offers the newest version on the update list named by the config file's UpdateUrl. After
+        /// a No, an entry not newer than the one refused isn't offered again.
+        /// </summary>
+        private async void CheckUpdate()
+        {
+            string url = ConfigurationManager.AppSettings["UpdateUrl"];
+            if (string.IsNullOrEmpty(url))
+            {
+                return;
+            }
+            List<UpdateAppClass> updates = await Task.Run(() => UpdateAppClass.Analysis(url));
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            UpdateAppClass newest = updates?.Where(item => Version.TryParse(item.AppName, out Version itemVersion) && itemVersion > version).OrderBy(item => new Version(item.AppName)).LastOrDefault();
+            if (newest == null)
+            {
+                return;
+            }
+            string path = Path.Combine(App.AppDataPath, "UpdateData.xml");
+            UpdateData updateData = File.Exists(path) ? XMLClass.LoadFromFile<UpdateData>(File.ReadAllText(path)) : new UpdateData();
+            if (updateData.SkipUpdate && newest.UpdateDate <= updateData.UpdateTime)
+            {
+                return;
+            }
+            updateData.UpdateTime = newest.UpdateDate;
+            updateData.SkipUpdate = MessageBox.Show(newest.Text + "\n\nダウンロードページを開きますか？", "アップデート", MessageBoxButton.YesNo, MessageBoxImage.Information) != MessageBoxResult.Yes;
+            File.WriteAllText(path, XMLClass.SaveToFile(updateData));
+            if (!updateData.SkipUpdate)
+            {
+                Process.Start(newest.DownloadURL);
+            }
+        }
+
+        /// <summary>
+        /// Outside edit mode a left-drag moves the window unless Fixed. With Corner, a move that
+        /// ends near an edge of the screen's working area snaps to it.
+        /// </summary>
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (controlWindow != null || Fixed)
+            {
+                return;
+            }
+            DragMove();
+            if (Corner)
+            {
+                Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
+                System.Drawing.Rectangle area = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea;
+                double left = area.Left / toDevice.M11, top = area.Top / toDevice.M22, right = area.Right / toDevice.M11, bottom = area.Bottom / toDevice.M22;
+                if (Math.Abs(Left - left) < 20)
+                {
+                    Left = left;
+                }
+                else if (Math.Abs(Left + ActualWidth - right) < 20)
+                {
+                    Left = right - ActualWidth;
+                }
+                if (Math.Abs(Top - top) < 20)
+                {
+                    Top = top;
+                }
+                else if (Math.Abs(Top + ActualHeight - bottom) < 20)
+                {
+                    Top = bottom - ActualHeight;
+                }
             }
         }
 
@@ -290,6 +478,8 @@ namespace CustomHardwareMonitor
             }
             controlWindow = new ControlWindow(computer, this);
             controlWindow.Show();
+            ResizeMode = ResizeMode.CanResizeWithGrip;
+            App.ipcServer.RemoteObject.Edit = true;
         }
 
         /// <summary>
@@ -300,6 +490,9 @@ namespace CustomHardwareMonitor
             controlWindow = null;
             dragControl = null;
             SelectControl(null);
+            ResizeMode = ResizeMode.NoResize;
+            App.ipcServer.RemoteObject.Edit = false;
+            DesktopSetting();
         }
 
         private void End_Click(object sender, RoutedEventArgs e)
