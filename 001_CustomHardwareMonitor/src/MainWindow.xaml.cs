@@ -421,20 +421,22 @@ namespace CustomHardwareMonitor
 
         internal void ControlUpIndex(UserControl control)
         {
-            SwapControl(MainData.ValueControls.IndexOf(control), MainData.ValueControls.IndexOf(control) - 1);
+            SwapControl(control, -1);
         }
 
         internal void ControlDownIndex(UserControl control)
         {
-            SwapControl(MainData.ValueControls.IndexOf(control), MainData.ValueControls.IndexOf(control) + 1);
+            SwapControl(control, 1);
         }
 
         /// <summary>
-        /// Moves the control at index to other in ValueControls, ValueNames and the drawing order.
+        /// Swaps the control with its neighbour step away in ValueControls, ValueNames and the
+        /// drawing order.
         /// </summary>
-        private void SwapControl(int index, int other)
+        private void SwapControl(UserControl control, int step)
         {
-            UserControl control = MainData.ValueControls[index];
+            int index = MainData.ValueControls.IndexOf(control);
+            int other = index + step;
             string name = MainData.ValueNames[index];
             MainData.ValueControls.RemoveAt(index);
             MainData.ValueNames.RemoveAt(index);
