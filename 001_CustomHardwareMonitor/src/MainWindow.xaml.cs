@@ -114,7 +114,8 @@ namespace CustomHardwareMonitor
             ZipFile.ExtractToDirectory(ThisFilePath, ThisDirectryPath);
 
             // The loading window's setting is read ahead, so that it shows while the hardware opens.
-            if ((bool?)XDocument.Load(Path.Combine(ThisDirectryPath, "MainData.xml")).Root.Element("VisibleLoadWindow") == true)
+            string mainData = File.ReadAllText(Path.Combine(ThisDirectryPath, "MainData.xml"));
+            if ((bool?)XDocument.Parse(mainData).Root.Element("VisibleLoadWindow") == true)
             {
                 App.LoadingWindow = new LoadingWindow(this);
                 App.LoadingWindow.Show();
@@ -122,7 +123,7 @@ namespace CustomHardwareMonitor
             computer = new Computer { MainboardEnabled = true, CPUEnabled = true, RAMEnabled = true, GPUEnabled = true, FanControllerEnabled = true, HDDEnabled = true };
             await Task.Run(() => computer.Open());
 
-            MainData = XMLClass.LoadFromFile<MainData>(File.ReadAllText(Path.Combine(ThisDirectryPath, "MainData.xml")));
+            MainData = XMLClass.LoadFromFile<MainData>(mainData);
             // A plug-in whose folder is gone comes back from the layout's own copy.
             foreach (PluginAssemblyData plugin in MainData.PluginAssemblyDatas)
             {
@@ -358,13 +359,14 @@ namespace CustomHardwareMonitor
             MainData.Width = Width;
             MainData.Height = Height;
             MainData.IsMax = WindowState == WindowState.Maximized;
-            File.WriteAllText(Path.Combine(ThisDirectryPath, "MainData.xml"), XMLClass.SaveToFile(MainData));
+            string mainData = XMLClass.SaveToFile(MainData);
+            File.WriteAllText(Path.Combine(ThisDirectryPath, "MainData.xml"), mainData);
             string temp = ThisFilePath + ".tmp";
             File.Delete(temp);
             ZipFile.CreateFromDirectory(ThisDirectryPath, temp);
             File.Copy(temp, ThisFilePath, true);
             File.Delete(temp);
-            NowData = XMLClass.SaveToFile(MainData);
+            NowData = mainData;
         }
 
         /// <summary>
