@@ -63,9 +63,10 @@ namespace CustomHardwareMonitor
                 }
                 if (Trget is IFontControl)
                 {
-                    // Stored as a path from FontManager. Load treats exactly "Meiryo UI" as a
+                    // Stored relative to ThisDirectryPath with its "#Family" part, since the work
+                    // folder is a new one on each open. Load treats exactly "Meiryo UI" as a
                     // family name and any other value as a path under ThisDirectryPath.
-                    this.FontName = FontManager.GetFontPath(((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontFamily);
+                    this.FontName = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontFamily.Source.Replace(MainWindow.ThisDirectryPath, "");
                     this.FontWeightValue = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontWeight.ToOpenTypeWeight();
                     this.FontStyleString = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontStyle.ToString();
                     this.FontSize = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontSize;
@@ -90,6 +91,11 @@ namespace CustomHardwareMonitor
                 // A type name that fails to resolve is retried with CustomMonitor replaced by
                 // CustomHardwareMonitor.
                 valueControl = DllClass.GetValueControl(TypeString.Replace("CustomMonitor","CustomHardwareMonitor"), DllClass.PlugInToDlls(pluginAssemblyDatas));
+            }
+            // A type that is no longer found (its plug-in was removed) gives null.
+            if (valueControl == null)
+            {
+                return null;
             }
             if (valueControl is IValueControl)
             {

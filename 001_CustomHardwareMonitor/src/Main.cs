@@ -98,7 +98,8 @@ namespace CustomHardwareMonitor
         FontNames.Add("Meiryo UI");
       }
       // Appends to ValueControls without clearing it, so calling this twice duplicates every
-      // control. Each result must be a UserControl or the cast throws.
+      // control. Each result must be a UserControl, or null for a type that was not found,
+      // or the cast throws.
       for (int i = 0; i < this.controlDatas.Count; i++)
       {
         var data = this.controlDatas[i].Load(PluginAssemblyDatas);

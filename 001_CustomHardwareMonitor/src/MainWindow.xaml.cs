@@ -142,7 +142,8 @@ namespace CustomHardwareMonitor
             Setting();
             DesktopSetting();
             App.Administrator = MainData.Administrator;
-            // Open is set by the save before an elevated restart: the editor opens once.
+            // Open is set by the save before an elevated restart: it is written back cleared, so
+            // the editor opens once.
             bool open = MainData.Open;
             MainData.Open = false;
             MainData.SaveSetting();
@@ -150,6 +151,7 @@ namespace CustomHardwareMonitor
             TaskEnd = true;
             if (open)
             {
+                Save();
                 OpenEdit();
             }
             CheckUpdate();
@@ -184,15 +186,23 @@ namespace CustomHardwareMonitor
         }
 
         /// <summary>
-        /// Puts MainData.ValueControls onto Move, each where it was saved.
+        /// Puts MainData.ValueControls onto Move, each where it was saved. A control whose type
+        /// was not found is left out with its name, so ValueControls, ValueNames and Move keep
+        /// the same indexes.
         /// </summary>
         private void PlaceControls()
         {
-            for (int i = 0; i < MainData.ValueControls.Count; i++)
+            for (int i = MainData.ValueControls.Count - 1; i >= 0; i--)
             {
+                if (MainData.ValueControls[i] == null)
+                {
+                    MainData.ValueControls.RemoveAt(i);
+                    MainData.ValueNames.RemoveAt(i);
+                    continue;
+                }
                 Canvas.SetLeft(MainData.ValueControls[i], MainData.controlDatas[i].Left);
                 Canvas.SetTop(MainData.ValueControls[i], MainData.controlDatas[i].Top);
-                Move.Children.Add(MainData.ValueControls[i]);
+                Move.Children.Insert(0, MainData.ValueControls[i]);
             }
         }
 

@@ -17,7 +17,7 @@ namespace CustomHardwareMonitor
     {
         /// <summary>
         /// Static, so names are shared by every picture panel and no two imports get the same
-        /// number.
+        /// number. Each entry is the image's full path, as PictureControl.ImagePath gives it.
         /// </summary>
         internal static List<string> ImageNames = new List<string>();
         private PictureControl _Target;
@@ -111,7 +111,7 @@ namespace CustomHardwareMonitor
             int num = 0;
             while(true)
             {
-                if (!ImageNames.Contains("Image" + num)) break;
+                if (!ImageNames.Contains(Path.Combine(MainWindow.ThisDirectryPath, "Image" + num))) break;
                 num++;
             }
             if (File.Exists(FilePathText.Text))
@@ -120,7 +120,7 @@ namespace CustomHardwareMonitor
                 // exists.
                 File.Copy(FilePathText.Text, Path.Combine(MainWindow.ThisDirectryPath, "Image" + num));
                 _Target.ImagePath = "Image" + num;
-                ImageNames.Add("Image" + num);
+                ImageNames.Add(_Target.ImagePath);
             }
         }
         private void Button_ContextMenuClosing(object sender, ContextMenuEventArgs e)

@@ -438,16 +438,22 @@ namespace CustomHardwareMonitor
 		{
 			if (DllsName.SelectedIndex != -1)
 			{
-				DirectoryInfo DInfo = new DirectoryInfo(MainData.PluginAssemblyDatas[DllsName.SelectedIndex].Path);
+				int index = DllsName.SelectedIndex;
+				DirectoryInfo DInfo = new DirectoryInfo(MainData.PluginAssemblyDatas[index].Path);
 				DInfo.GetFiles();
 				try
 				{
-					Directory.Delete(MainData.PluginAssemblyDatas[DllsName.SelectedIndex].Path, true);
+					// The layout's copy goes too, so the next open doesn't bring the plug-in back.
+					Directory.Delete(Path.Combine(MainWindow.ThisDirectryPath, "PlugIns", MainData.PluginAssemblyDatas[index].CopySourcePath), true);
+					Directory.Delete(MainData.PluginAssemblyDatas[index].Path, true);
 				}
 				catch
 				{
 
 				}
+				// The list shares its indexes with MainData.PluginAssemblyDatas.
+				MainData.PluginAssemblyDatas.RemoveAt(index);
+				DllsName.Items.RemoveAt(index);
 			}
 		}
 
