@@ -132,6 +132,12 @@ namespace CustomHardwareMonitor
                 // Stretch is applied before the image loads. The ImagePath setter then rewrites
                 // ImageSave.Path to the bare file name.
                 MainImage.Stretch = ImageSave.Stretch;
+                // A picture saved before any image was imported has no Path: it loads with no
+                // image and adds nothing to PictureSetting.ImageNames.
+                if (string.IsNullOrEmpty(ImageSave.Path))
+                {
+                    return;
+                }
                 ImagePath = System.IO.Path.Combine(MainWindow.ThisDirectryPath, System.IO.Path.GetFileName(ImageSave.Path));
                 PictureSetting.ImageNames.Add(ImagePath);
             }
