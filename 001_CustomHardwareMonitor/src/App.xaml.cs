@@ -93,6 +93,7 @@ namespace CustomHardwareMonitor
                 StartUpKey.SetValue(System.Windows.Forms.Application.ProductName, Path.Combine(Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName, "CustomHardwareMonitorStartUp.exe"));
                 StartUpKey.Close();
             }
+            oldSoftwareKey?.Close();
 
             // This folder must exist before the default layout path below is used.
             AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor");
@@ -159,7 +160,7 @@ namespace CustomHardwareMonitor
         {
             get
             {
-                if (Ad.HasValue) Ad = IsAdministrator2();
+                if (!Ad.HasValue) Ad = IsAdministrator2();
                 return Ad.Value;
             }
             set
@@ -175,7 +176,8 @@ namespace CustomHardwareMonitor
 
                     Process p = new Process();
                     p.StartInfo.FileName = System.Reflection.Assembly.GetEntryAssembly().Location;
-                    p.StartInfo.Arguments = CustomHardwareMonitor.MainWindow.ThisFilePath;
+                    // Quoted, so a path with spaces stays one argument.
+                    p.StartInfo.Arguments = "\"" + CustomHardwareMonitor.MainWindow.ThisFilePath + "\"";
                     p.StartInfo.Verb = "RunAs";
                     p.StartInfo.CreateNoWindow = false;
                     p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;

@@ -289,14 +289,15 @@ namespace CustomHardwareMonitor
                 ValueList.Items.Clear();
 
                 // Rebuilds ColorChenge in descending Value order with a selection sort, emptying
-                // the old list as entries move across. Example: 20, 80, 50 becomes 80, 50, 20.
+                // the old list as entries move across. Example: 20, 80, 50 becomes 80, 50, 20. An
+                // empty list stays empty.
                 List<ValueData> ChenList = value.ColorChenge;
                 value.ColorChenge = new List<ValueData>();
 
                 HardwareInfo info = value.InfoData as HardwareInfo;
 
                 ValueData valueData = null;
-                do
+                while (ChenList.Count != 0)
                 {
                     for (int j = 0; j < ChenList.Count; j++)
                     {
@@ -311,7 +312,6 @@ namespace CustomHardwareMonitor
                     ChenList.Remove(valueData);
                     valueData = null;
                 }
-                while (ChenList.Count != 0);
 
                 _SettingTarget = value;
                 for (int i = 0; i < value.ColorChenge.Count; i++)

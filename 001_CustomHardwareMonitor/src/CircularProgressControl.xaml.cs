@@ -156,8 +156,11 @@ namespace CustomHardwareMonitor
                             value = ColorChenge[0].Value;                                                           //値が最大値を超えるので戻して、バーを表示する
                         }
                         //計算してバーを表示する
-                        CircleProgressBar.SetValue(ref foreroundBar, (value - ColorChenge[ColorChenge.Count - 1].Value) / (ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value) * 100, true);    //極値の間で計算して表示
-                        CircleProgressBar.SetValue(ref backgroundBar, (value - ColorChenge[ColorChenge.Count - 1].Value) / (ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value) * 100, false); //極値の間で計算して表示
+                        // A range of no width (one entry, or first and last equal) shows 0, as in
+                        // Progressbar, instead of 0/0.
+                        double percent = ColorChenge[0].Value == ColorChenge[ColorChenge.Count - 1].Value ? 0 : (value - ColorChenge[ColorChenge.Count - 1].Value) / (ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value) * 100;
+                        CircleProgressBar.SetValue(ref foreroundBar, percent, true);    //極値の間で計算して表示
+                        CircleProgressBar.SetValue(ref backgroundBar, percent, false); //極値の間で計算して表示
                     }
                 }
                 else//ColorChengeに変数がない場合

@@ -314,7 +314,8 @@ namespace CustomHardwareMonitor
                     int Index = ControlsList.SelectedIndex;
 
                     ControlsList.Items.Insert(ControlsList.SelectedIndex + 1, name);
-                    control.InfoData = new HardwareInfo(Total.Item2, Total.Item1);
+                    // Without a CPU Total load sensor the control starts with no sensor.
+                    control.InfoData = new HardwareInfo(Total?.Item2, Total?.Item1);
                     // The two default colour steps, at values 100 and 0, are added only when the
                     // control has none.
                     if (control.ColorChenge.Count == 0)

@@ -91,14 +91,14 @@ namespace CustomHardwareMonitor
         {
             base.Uninstall(savedState);
             // These must match the names written in Install. Registry key names are
-            // case-insensitive, so "Software" matches "SOFTWARE". DeleteSubKeyTree throws if a key
-            // is already gone.
+            // case-insensitive, so "Software" matches "SOFTWARE". A key that is already gone is
+            // skipped.
             string Extension = ".cmoni";
             string ProgID = "CustomHardwareMonitor" + 0d.ToString();
             //拡張子キーの消去
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + Extension);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + Extension, false);
             //ProgIDキーの消去
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + ProgID);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + ProgID, false);
             MessageBox.Show("Uninstall");
 
         }

@@ -75,8 +75,7 @@ namespace CustomHardwareMonitor
 
         /// <summary>
         /// Copies the chosen font into ThisDirectryPath under its own file name. It refuses when a
-        /// file of that name is already there. Any exception is swallowed, so a failure shows no
-        /// message.
+        /// file of that name is already there. A failure is shown in a message.
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
@@ -124,9 +123,10 @@ namespace CustomHardwareMonitor
                 //入力欄リセット
                 FontPath.Text = "";
             }
-            catch
+            catch (Exception err)
             {
                 //もしもなにかあれば
+                System.Windows.MessageBox.Show(err.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

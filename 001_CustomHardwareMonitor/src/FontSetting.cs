@@ -41,6 +41,9 @@ namespace CustomHardwareMonitor
                 {
                     if (value == null)
                     {
+                        // Later edits no longer reach the control that was set before.
+                        _FontControl = null;
+                        OkChenge = false;
                         FontComboBox.SelectedIndex = -1;
                         FontStyleComboBox.SelectedIndex = -1;
                         FontWeightComboBox.SelectedIndex = -1;

@@ -60,11 +60,12 @@ namespace CustomHardwareMonitor
             {
                 this._value = value;
                 // value2 is the plotted height as a percentage of the canvas. It is the raw value
-                // unless a ColorChenge range applies.
+                // when there is no ColorChenge range.
                 double value2 = value;//段階式普通位置
                 // When the value is at or above the last entry, it is clamped to the first entry
                 // and mapped onto 0–100 between them. Example: last 20, first 70, value 45 gives
-                // (45-20)/(70-20)*100 = 50.
+                // (45-20)/(70-20)*100 = 50. A value below the last entry, or a range of no width,
+                // gives 0.
                 if (ColorChenge.Count != 0)
                 {
                     if (value>= ColorChenge[ColorChenge.Count - 1].Value)
@@ -73,7 +74,11 @@ namespace CustomHardwareMonitor
                         {
                             value = ColorChenge[0].Value;
                         }
-                        value2 = ((value - ColorChenge[ColorChenge.Count - 1].Value)) / ((ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value)) * 100;
+                        value2 = ColorChenge[0].Value == ColorChenge[ColorChenge.Count - 1].Value ? 0 : ((value - ColorChenge[ColorChenge.Count - 1].Value)) / ((ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value)) * 100;
+                    }
+                    else
+                    {
+                        value2 = 0;
                     }
                 }
                 else

@@ -53,9 +53,10 @@ namespace CustomHardwareMonitor
                     return _Hardware;
                 }
                 Computer = MainWindow.computer;
-                // The root HardwereData node is empty, so the search starts from its Child. A
-                // failed lookup is not cached and is retried on each access.
-                _Hardware = GetHard(Computer.Hardware, HardwereData.Child);
+                // The root HardwereData node is empty, so the search starts from its Child; with no
+                // Child no hardware was chosen. A failed lookup is not cached and is retried on each
+                // access.
+                _Hardware = HardwereData.Child == null ? null : GetHard(Computer.Hardware, HardwereData.Child);
                 return _Hardware;
             }
         }

@@ -64,18 +64,20 @@ namespace CustomHardwareMonitor
                 {
                     CustomHardwareMonitor_mp4.Position = new TimeSpan(0, 0, 0, 2, 867);
                 }
-                else if (CustomHardwareMonitor_mp4.Position >= new TimeSpan(0, 0, 0, 4, 500))
-                {
-                    CustomHardwareMonitor_mp4.Position = new TimeSpan(0, 0, 0, 1, 1);
-                }
+            }
+            // While the task runs, playback loops back from 4.5 s to 1 s.
+            else if (!MainWindow.TaskEnd && CustomHardwareMonitor_mp4.Position >= new TimeSpan(0, 0, 0, 4, 500))
+            {
+                CustomHardwareMonitor_mp4.Position = new TimeSpan(0, 0, 0, 1, 1);
             }
         }
 
         private void CustomHardwareMonitor_mp4_MediaEnded(object sender, RoutedEventArgs e)
         {
             // End is set before the window closes, so anything checking it sees the splash as
-            // finished. Clearing Source releases the video file.
+            // finished. The position timer stops, and clearing Source releases the video file.
             End = true;
+            dispatcherTimer.Stop();
             CustomHardwareMonitor_mp4.Close();
             CustomHardwareMonitor_mp4.Source = null;
             Close();

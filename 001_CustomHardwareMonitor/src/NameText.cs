@@ -46,7 +46,7 @@ namespace CustomHardwareMonitor
                 }
                 else
                 {
-                    Grid.Background = null;
+                    Grid.Background = new SolidColorBrush(_BackColor);
                 }
             }
         }
@@ -233,10 +233,9 @@ namespace CustomHardwareMonitor
             }
         }
         /// <summary>
-        /// This goes to the control's own FontSize. fontSize drives NameLabel and is the value
-        /// saved in datas.
+        /// This goes through fontSize, which drives NameLabel and is the value saved in datas.
         /// </summary>
-        double IFontControl.FontSize { get => FontSize; set => FontSize = value; }
+        double IFontControl.FontSize { get => fontSize; set => fontSize = value; }
         FontWeight IFontControl.FontWeight { get => FontWeight; set => FontWeight = value; }
     }
 

@@ -68,6 +68,9 @@ namespace CustomHardwareMonitor
                 // machine header itself has no Hardweras entry.
                 GetHard(MainWindow.computer.Hardware, item);
                 _Target = value;
+                // Filled for every target, so a hardware label doesn't keep the previous label's
+                // text for the text button.
+                DataText.Text = ((NameText)value).datas.Text;
 
                 if (((NameText)value).datas.Hard)
                 {
@@ -93,7 +96,6 @@ namespace CustomHardwareMonitor
                 else if (((NameText)value).datas.Text != null)
                 {
                     Text.IsChecked = true;
-                    DataText.Text = ((NameText)value).datas.Text;
                 }
                 else
                 {
@@ -187,6 +189,8 @@ namespace CustomHardwareMonitor
         }
         private void DataText_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // Ignores the text that Target loads from the label.
+            if (Load == false) return;
             ((NameText)this._Target).datas.Hard = false;
             ((NameText)this._Target).Text = DataText.Text;
         }

@@ -92,17 +92,18 @@ namespace CustomHardwareMonitor
         }
 
         /// <summary>
-        /// Deletes the previous copy only if this program imported it, and frees its name first so
-        /// the search below can reuse it. A failed delete is ignored.
+        /// When there is a file to import, deletes the previous copy only if this program imported
+        /// it, and then frees its name so the search below can reuse it. A failed delete keeps the
+        /// name in use.
         /// </summary>
         private void ImportButton_Click(object sender, RoutedEventArgs e)
         {
-            if (_Target.ImagePath != null && ImageNames.Contains(_Target.ImagePath))
+            if (File.Exists(FilePathText.Text) && _Target.ImagePath != null && ImageNames.Contains(_Target.ImagePath))
             {
-                ImageNames.Remove(_Target.ImagePath);
                 try
                 {
                     File.Delete(_Target.ImagePath);
+                    ImageNames.Remove(_Target.ImagePath);
                 }
                 catch { }
             }

@@ -62,11 +62,27 @@ namespace CustomHardwareMonitor
 
         string[] _Path = new string[0];
         Stream[] _Streams= new Stream[0];
+        /// <summary>
+        /// The assemblies and resolvers that the path-based CheckDll and LoadDll read, which hold
+        /// the plug-in files open until Close disposes them.
+        /// </summary>
+        List<IDisposable> Opened = new List<IDisposable>();
+
+        T Close<T>(T result)
+        {
+            foreach (IDisposable opened in Opened)
+            {
+                opened.Dispose();
+            }
+            Opened.Clear();
+            return result;
+        }
 
         /// <summary>
         /// Walks the base chain through types found in the plugins, and a type with no base passes.
         /// The first base outside the plugins must be allowed by namespace or by arity-stripped
-        /// name. The type deriving from it must not be in CanNotUseClassName.
+        /// name. The type deriving from it must not be in CanNotUseClassName. A closed generic base,
+        /// e.g. Box`1 over System.Int32, is judged as Box`1 itself.
         /// </summary>
         bool TypeBaseCheck(TypeDefinition typeDefinition)
         {
@@ -75,12 +91,12 @@ namespace CustomHardwareMonitor
                 return true;
             }
 
-            if (TypeReferences.ContainsKey(typeDefinition.BaseType.FullName))
+            if (TypeReferences.ContainsKey(typeDefinition.BaseType.GetElementType().FullName))
             {
-                return TypeBaseCheck(TypeReferences[typeDefinition.BaseType.FullName]);
+                return TypeBaseCheck(TypeReferences[typeDefinition.BaseType.GetElementType().FullName]);
             }
 
-            if (UseNameSpace.Contains(typeDefinition.BaseType.Namespace) || UseClassName.Contains(ChengeNum.Replace(typeDefinition.BaseType.FullName,"",100)))
+            if (UseNameSpace.Contains(typeDefinition.BaseType.Namespace) || UseClassName.Contains(ChengeNum.Replace(typeDefinition.BaseType.GetElementType().FullName,"",100)))
             {
                 if (!CanNotUseClassName.Contains(ChengeNum.Replace(typeDefinition.FullName, "",100)))
                 {
@@ -109,12 +125,15 @@ namespace CustomHardwareMonitor
                 IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
                 (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
 
-                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver }).MainModule.Types;
+                AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
+                Opened.Add(assemblyDefinition);
+                Opened.Add(assemblyResolver);
+                List<TypeDefinition> typeReferences = assemblyDefinition.MainModule.GetTypes().ToList();
 
                 for (int J = 0; J < typeReferences.Count; J++)
                 {
                     // Add throws if two given assemblies define the same type or method full name.
-                    // Only top-level types are collected here.
+                    // Nested types at any depth are collected with the top-level ones.
                     TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
                     for (int j = 0; j < typeReferences[J].Methods.Count; j++)
                     {
@@ -129,7 +148,7 @@ namespace CustomHardwareMonitor
                 // All base checks finish before any method check starts.
                 if (!TypeBaseCheck(item.Value))
                 {
-                    return false;
+                    return Close(false);
                 }
             }
 
@@ -137,11 +156,11 @@ namespace CustomHardwareMonitor
             {
                 if (!OKMethod.ContainsKey(item.Key) && !CheckMethod(item.Value))
                 {
-                    return false;
+                    return Close(false);
                 }
             }
 
-            return true;
+            return Close(true);
         }
 
         public string CheckDll(params Stream[] streams)
@@ -159,7 +178,7 @@ namespace CustomHardwareMonitor
 
             for (int I = 0; I < streams.Length; I++)
             {
-                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I], readerParameters).MainModule.Types;
+                List<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I], readerParameters).MainModule.GetTypes().ToList();
 
                 for (int J = 0; J < typeReferences.Count; J++)
                 {
@@ -207,7 +226,10 @@ namespace CustomHardwareMonitor
                 IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
                 (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
 
-                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver }).MainModule.Types;
+                AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
+                Opened.Add(assemblyDefinition);
+                Opened.Add(assemblyResolver);
+                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = assemblyDefinition.MainModule.Types;
 
                 for (int J = 0; J < typeReferences.Count; J++)
                 {
@@ -257,7 +279,7 @@ namespace CustomHardwareMonitor
                     }
                 }
             }
-            return Types;
+            return Close(Types);
         }
 
         public IList<Type> LoadDll(params Stream[] streams)

@@ -216,13 +216,20 @@ namespace CustomHardwareMonitor
 		{
 			List<System.IO.Stream> streams = new List<System.IO.Stream>();
 			string PlugInData = "";
-			using (var archive = ZipFile.Open(path, ZipArchiveMode.Update))
+			using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 			{
 				foreach (ZipArchiveEntry item in archive.Entries)
 				{
 					if (Path.GetExtension(item.Name).ToLower() == ".dll")
 					{
-						System.IO.Stream AssmStream = item.Open();
+						// An entry read from the package can't seek, and the check needs a stream
+						// that can, so each DLL is copied into memory.
+						System.IO.Stream AssmStream = new MemoryStream();
+						using (System.IO.Stream entryStream = item.Open())
+						{
+							entryStream.CopyTo(AssmStream);
+						}
+						AssmStream.Position = 0;
 						streams.Add(AssmStream);
 					}
 					if (item.Name.ToLower() == "plugindata.xml")
@@ -250,10 +257,41 @@ namespace CustomHardwareMonitor
 			}
 			else
 			{
-				using (var archive = ZipFile.Open(path, ZipArchiveMode.Update))
+				using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 				{
 					string directrypath = null;
 					var plugInData = XMLClass.LoadFromFile<PlugInData>(PlugInData);
+					int data = -1;
+					for (int i = 0; i < MainData.PluginAssemblyDatas.Count; i++)
+					{
+						if (MainData.PluginAssemblyDatas[i].PlugInData.PlugInGuid.ToString() == plugInData.PlugInGuid.ToString())
+						{
+							data = i;
+						}
+					}
+					if (data != -1)
+					{
+						var Message = "";
+						if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) == new Version(plugInData.Version))
+							Message = "存在するプラグインです\n等しいバージョンですがインストールしますか?";
+						else if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) <= new Version(plugInData.Version))
+							Message = "存在するプラグインです\nバージョンアップしますか";
+						else
+							Message = "存在するプラグインです\n現在より古いバージョンですがインストールしますか？";
+
+						var result = MessageBox.Show(Message, "確認", MessageBoxButton.YesNo, MessageBoxImage.Question);
+						if (result != MessageBoxResult.Yes)
+						{
+							return;
+						}
+					}
+					if (Assembly.GetExecutingAssembly().GetName().Version<new Version(plugInData.TargetVersion))
+					{
+						MessageBox.Show("最小動作バージョンを満たしていませんのでアップデートしてください", "確認", MessageBoxButton.OK, MessageBoxImage.Question);
+						return;
+					}
+					// The installed folder is replaced only once the user has confirmed and the version
+					// fits.
 					if (!Directory.Exists(Path.Combine(MainWindow.DllsDirectory,plugInData.PlugInGuid.ToString())))
 					{
 						directrypath = Directory.CreateDirectory(Path.Combine(MainWindow.DllsDirectory,plugInData.PlugInGuid.ToString())).FullName;
@@ -288,35 +326,6 @@ namespace CustomHardwareMonitor
 								}
 							}
 						}
-					}
-					int data = -1;
-					for (int i = 0; i < MainData.PluginAssemblyDatas.Count; i++)
-					{
-						if (MainData.PluginAssemblyDatas[i].PlugInData.PlugInGuid.ToString() == plugInData.PlugInGuid.ToString())
-						{
-							data = i;
-						}
-					}
-					if (data != -1)
-					{
-						var Message = "";
-						if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) == new Version(plugInData.Version))
-							Message = "存在するプラグインです\n等しいバージョンですがインストールしますか?";
-						else if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) <= new Version(plugInData.Version))
-							Message = "存在するプラグインです\nバージョンアップしますか";
-						else
-							Message = "存在するプラグインです\n現在より古いバージョンですがインストールしますか？";
-
-						var result = MessageBox.Show(Message, "確認", MessageBoxButton.YesNo, MessageBoxImage.Question);
-						if (result != MessageBoxResult.Yes)
-						{
-							return;
-						}
-					}
-					if (Assembly.GetExecutingAssembly().GetName().Version<new Version(plugInData.TargetVersion))
-					{
-						MessageBox.Show("最小動作バージョンを満たしていませんのでアップデートしてください", "確認", MessageBoxButton.OK, MessageBoxImage.Question);
-						return;
 					}
 					foreach (ZipArchiveEntry item in archive.Entries)
 					{
@@ -395,7 +404,8 @@ namespace CustomHardwareMonitor
 
 					}
 				}
-				if (IsAddLst)
+				// A package of several DLLs with controls is listed once.
+				if (IsAddLst && !MainData.PluginAssemblyDatas.Contains(Assm))
 				{
 					DllsName.Items.Add(plugInData.Name);
 					MainData.PluginAssemblyDatas.Add(Assm);

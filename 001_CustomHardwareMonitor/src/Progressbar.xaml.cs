@@ -123,13 +123,13 @@ namespace CustomHardwareMonitor
       set
       {
         // The last entry is the 0% end and the first entry is the 100% end. With first 100 and
-        // last 20, the value 60 gives (60-20)/80*100 = 50. With fewer than two entries the bar
-        // shows 0.
+        // last 20, the value 60 gives (60-20)/80*100 = 50. With fewer than two entries, or first
+        // and last equal, the bar shows 0.
         if (this.ColorChenge.Count >= 2)
         {
           double f = this.ColorChenge[0].Value - this._ColorChenge[this.ColorChenge.Count - 1].Value;
 
-          this.varbar.Value = (value - this._ColorChenge[this._ColorChenge.Count - 1].Value) / f * 100;
+          this.varbar.Value = f == 0 ? 0 : (value - this._ColorChenge[this._ColorChenge.Count - 1].Value) / f * 100;
         }
         else
           this.varbar.Value = 0;

@@ -2,6 +2,7 @@ using Mono.Cecil;
 using Mono.Cecil.Cil;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -93,6 +94,65 @@ namespace CustomHardwareMonitor.Tests
 
             AddType("Bad", typeof(object), typeof(System.IO.File).GetMethod("Exists"));
             Assert.Contains("Sample.Bad::Run()", plugInClass.CheckDll(Stream()));
+        }
+
+        [Fact]
+        public void NestedTypesAreChecked()
+        {
+            TypeDefinition outer = AddType("Outer", typeof(object));
+            TypeDefinition helper = Nest(outer, AddType("Helper", typeof(object)));
+            outer.Methods[0].Body.Instructions.Insert(0, Instruction.Create(OpCodes.Call, helper.Methods[0]));
+            Assert.Null(plugInClass.CheckDll(Stream()));
+
+            Nest(helper, AddType("Bad", typeof(object), typeof(System.IO.File).GetMethod("Exists")));
+            Assert.Contains("Sample.Outer/Helper/Bad::Run()", plugInClass.CheckDll(Stream()));
+            Assert.False(plugInClass.CheckDll(File()));
+        }
+
+        private TypeDefinition Nest(TypeDefinition outer, TypeDefinition type)
+        {
+            assembly.MainModule.Types.Remove(type);
+            type.Namespace = "";
+            type.Attributes = TypeAttributes.NestedPublic | TypeAttributes.Class;
+            outer.NestedTypes.Add(type);
+            return type;
+        }
+
+        [Fact]
+        public void ClosedGenericBaseIsJudgedByItsGenericType()
+        {
+            plugInClass.UseClassName.Add("System.Progress");
+            TypeDefinition box = AddType("Box`1", typeof(object));
+            box.GenericParameters.Add(new GenericParameter("T", box));
+            AddType("IntBox", typeof(object)).BaseType = new GenericInstanceType(box) { GenericArguments = { assembly.MainModule.TypeSystem.Int32 } };
+            AddType("IntProgress", typeof(Progress<int>));
+
+            Assert.Null(plugInClass.CheckDll(Stream()));
+            Assert.True(plugInClass.CheckDll(File()));
+        }
+
+        [Fact]
+        public void PlugInFileIsClosedAfterCheckAndLoad()
+        {
+            plugInClass.UseClassName.Add("System.Math");
+            AddType("Good", typeof(object), typeof(Math).GetMethod("Abs", new[] { typeof(int) }));
+            string path = File();
+
+            Assert.True(plugInClass.CheckDll(path));
+            Assert.DoesNotContain(path, OpenFiles());
+            Assert.NotEmpty(plugInClass.LoadDll(path));
+            Assert.DoesNotContain(path, OpenFiles());
+        }
+
+        private static string OpenFiles()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(info))
+            {
+                string files = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return files;
+            }
         }
 
         [Fact]
