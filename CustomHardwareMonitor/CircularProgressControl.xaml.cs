@@ -42,13 +42,13 @@ namespace CustomHardwareMonitor
         public string Data
         {
             // Only the foreground bar's thickness is saved, serialised through XMLClass.
-            get { return XMLClass.SaveToFile<double>(this.StrokeThickness); }
+            get { return XMLClass.ToXml<double>(this.StrokeThickness); }
             set
             {
                 // Unreadable input is ignored, and the current thickness stays.
                 try
                 {
-                    this.foreroundBar.StrokeThickness = XMLClass.LoadFromFile<double>(value);
+                    this.foreroundBar.StrokeThickness = XMLClass.FromXml<double>(value);
                 }
                 catch { }
             }

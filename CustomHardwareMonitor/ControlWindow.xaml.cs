@@ -541,7 +541,7 @@ namespace CustomHardwareMonitor
                 {
                     if (MessageBox.Show("一度終了されます\n保存しますか?", "警告", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                     {
-                        if (MainWindow.NowData != XMLClass.SaveToFile(MainWindow.MainData))
+                        if (MainWindow.NowData != XMLClass.ToXml(MainWindow.MainData))
                         {
                             MainWindow.MainData.Open = true;
                             MainWindow.Save();
@@ -678,7 +678,7 @@ namespace CustomHardwareMonitor
             MainWindow.MainData.SaveSetting();
             // SaveSetting runs first so the comparison includes the current settings. Every branch
             // ends in ControlClose.
-            if (MainWindow.NowData != XMLClass.SaveToFile(MainWindow.MainData))
+            if (MainWindow.NowData != XMLClass.ToXml(MainWindow.MainData))
             {
                 if (MessageBox.Show("データが保存されていない場合データが削除されます。\n保存しますか？", "警告", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {

@@ -123,7 +123,7 @@ namespace CustomHardwareMonitor
             computer = new Computer { MainboardEnabled = true, CPUEnabled = true, RAMEnabled = true, GPUEnabled = true, FanControllerEnabled = true, HDDEnabled = true };
             await Task.Run(() => computer.Open());
 
-            MainData = XMLClass.LoadFromFile<MainData>(mainData);
+            MainData = XMLClass.FromXml<MainData>(mainData);
             // A plug-in whose folder is gone comes back from the layout's own copy.
             foreach (PluginAssemblyData plugin in MainData.PluginAssemblyDatas)
             {
@@ -147,7 +147,7 @@ namespace CustomHardwareMonitor
             bool open = MainData.Open;
             MainData.Open = false;
             MainData.SaveSetting();
-            NowData = XMLClass.SaveToFile(MainData);
+            NowData = XMLClass.ToXml(MainData);
             TaskEnd = true;
             if (open)
             {
@@ -309,14 +309,14 @@ namespace CustomHardwareMonitor
                 return;
             }
             string path = Path.Combine(App.AppDataPath, "UpdateData.xml");
-            UpdateData updateData = File.Exists(path) ? XMLClass.LoadFromFile<UpdateData>(File.ReadAllText(path)) : new UpdateData();
+            UpdateData updateData = File.Exists(path) ? XMLClass.FromXml<UpdateData>(File.ReadAllText(path)) : new UpdateData();
             if (updateData.SkipUpdate && newest.UpdateDate <= updateData.UpdateTime)
             {
                 return;
             }
             updateData.UpdateTime = newest.UpdateDate;
             updateData.SkipUpdate = MessageBox.Show(newest.Text + "\n\nダウンロードページを開きますか？", "アップデート", MessageBoxButton.YesNo, MessageBoxImage.Information) != MessageBoxResult.Yes;
-            File.WriteAllText(path, XMLClass.SaveToFile(updateData));
+            File.WriteAllText(path, XMLClass.ToXml(updateData));
             if (!updateData.SkipUpdate)
             {
                 Process.Start(newest.DownloadURL);
@@ -369,7 +369,7 @@ namespace CustomHardwareMonitor
             MainData.Width = Width;
             MainData.Height = Height;
             MainData.IsMax = WindowState == WindowState.Maximized;
-            string mainData = XMLClass.SaveToFile(MainData);
+            string mainData = XMLClass.ToXml(MainData);
             File.WriteAllText(Path.Combine(ThisDirectryPath, "MainData.xml"), mainData);
             string temp = ThisFilePath + ".tmp";
             File.Delete(temp);

@@ -161,20 +161,20 @@ namespace CustomHardwareMonitor
 
 
         public Type Setting { get; } = typeof(NameTextSetting);
-        public string SaveToFile(Datas control)
+        public string ToXml(Datas data)
         {
             StringWriter stringWriter = new StringWriter();
             XmlSerializer serializer = new XmlSerializer(typeof(Datas));
-            serializer.Serialize(stringWriter, control);
+            serializer.Serialize(stringWriter, data);
             return stringWriter.ToString();
         }
-        public Datas LoadFromFile(string s)
+        public Datas FromXml(string xml)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(Datas));
             // DTDs are prohibited and no resolver is set, so parsing the stored string cannot
             // fetch external content.
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            using (var reader = XmlReader.Create(new StringReader(s), settings))
+            using (var reader = XmlReader.Create(new StringReader(xml), settings))
             {
                 return (Datas)serializer.Deserialize(reader);
             }
@@ -185,14 +185,14 @@ namespace CustomHardwareMonitor
         {
             get
             {
-                return SaveToFile(datas);
+                return ToXml(datas);
             }
             set
             {
                 // The loaded datas is applied before the setters run. The Hardware setter reads
                 // its None flag, and the font and colour setters write the same values back into
                 // it.
-                datas = LoadFromFile(value);
+                datas = FromXml(value);
                 if (!datas.Hard) NameLabel.Content = datas.Text;
                 else
                 {

@@ -125,10 +125,10 @@ namespace CustomHardwareMonitor
         }
         public string Data
         {
-            get { return XMLClass.SaveToFile(ImageSave); }
+            get { return XMLClass.ToXml(ImageSave); }
             set
             {
-                ImageSave = XMLClass.LoadFromFile<ImageSave>(value);
+                ImageSave = XMLClass.FromXml<ImageSave>(value);
                 // Stretch is applied before the image loads. The ImagePath setter then rewrites
                 // ImageSave.Path to the bare file name.
                 MainImage.Stretch = ImageSave.Stretch;

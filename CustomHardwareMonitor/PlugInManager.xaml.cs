@@ -260,7 +260,7 @@ namespace CustomHardwareMonitor
 				using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 				{
 					string directrypath = null;
-					var plugInData = XMLClass.LoadFromFile<PlugInData>(PlugInData);
+					var plugInData = XMLClass.FromXml<PlugInData>(PlugInData);
 					int data = -1;
 					for (int i = 0; i < MainData.PluginAssemblyDatas.Count; i++)
 					{

@@ -6,23 +6,23 @@ namespace CustomHardwareMonitor
     internal static class XMLClass
     {
         /// <summary>
-        /// Returns the XML as a string; nothing is written to disk.
+        /// Returns the XML as a string.
         /// </summary>
-        public static string SaveToFile<T>(T control)
+        public static string ToXml<T>(T data)
         {
             StringWriter sw = new StringWriter();
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-            xmlSerializer.Serialize(sw, control);
+            xmlSerializer.Serialize(sw, data);
             return sw.ToString();
         }
 
         /// <summary>
-        /// Takes XML text, not a file path.
+        /// Reads an object back from the XML text that ToXml gives.
         /// </summary>
-        public static T LoadFromFile<T>(string s)
+        public static T FromXml<T>(string xml)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-            return (T)xmlSerializer.Deserialize(new StringReader(s));
+            return (T)xmlSerializer.Deserialize(new StringReader(xml));
         }
     }
 
