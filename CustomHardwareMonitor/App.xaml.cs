@@ -98,7 +98,7 @@ namespace CustomHardwareMonitor
             // This folder must exist before the default layout path below is used.
             AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor");
             // Caches the elevation state. The Administrator getter reads this value.
-            Ad = IsAdministrator2();
+            Ad = IsAdministrator();
 
             {
                 string path = AppDataPath;
@@ -160,14 +160,14 @@ namespace CustomHardwareMonitor
         {
             get
             {
-                if (!Ad.HasValue) Ad = IsAdministrator2();
+                if (!Ad.HasValue) Ad = IsAdministrator();
                 return Ad.Value;
             }
             set
             {
                 // Setting true while not elevated relaunches this exe elevated with the current
                 // file and shuts this instance down, even when the launch fails or is declined.
-                bool now = IsAdministrator2();
+                bool now = IsAdministrator();
                 if (NowOk && value && !now)
                 {
                     ReStart = true;
@@ -206,7 +206,7 @@ namespace CustomHardwareMonitor
         static bool NowOk = true;
         internal static bool ReStart = false;
 
-        public static bool IsAdministrator2()
+        public static bool IsAdministrator()
         {
             // Without this policy the current principal is not a WindowsPrincipal and the cast
             // below fails.

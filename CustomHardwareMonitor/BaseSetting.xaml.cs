@@ -32,12 +32,12 @@ namespace CustomHardwareMonitor
         /// False while SelectionChanged writes the selected entry into the editor, so the
         /// TextChanged and slider handlers do not write those values back.
         /// </summary>
-        bool Chenge = true;
+        bool WriteBack = true;
         /// <summary>
         /// False while Value_TextChanged removes and reinserts the selected entry; the brief -1
         /// selection this causes must not clear and disable the editor.
         /// </summary>
-        bool Chenge2 = true;
+        bool ResetOnDeselect = true;
 
 
 
@@ -71,22 +71,22 @@ namespace CustomHardwareMonitor
         {
             BackColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
             FrontColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
-            int q = 0;
+            int source = 0;
             for (int i = 0; i < _SettingTarget.ColorChenge.Count; i++)
             {
                 if (_SettingTarget.ColorChenge[i].Value <= 0d)
                 {
-                    q = i;
+                    source = i;
                     break;
                 }
             }
             if (_SettingTarget.ColorChenge.Count == 0)
             {
-                _SettingTarget.ColorChenge.Insert(q, new ValueData() { Value = 0d, BackColor = BackColor, FrontColor = FrontColor });
+                _SettingTarget.ColorChenge.Insert(source, new ValueData() { Value = 0d, BackColor = BackColor, FrontColor = FrontColor });
             }
             else
             {
-                _SettingTarget.ColorChenge.Add(new ValueData() { Value = 0d, BackColor = _SettingTarget.ColorChenge[q].BackColor, FrontColor = _SettingTarget.ColorChenge[q].FrontColor });
+                _SettingTarget.ColorChenge.Add(new ValueData() { Value = 0d, BackColor = _SettingTarget.ColorChenge[source].BackColor, FrontColor = _SettingTarget.ColorChenge[source].FrontColor });
             }
             ValueList.Items.Add(0.ToString() + UnitClass.Units[_SensorType]);
             // Selecting the new item fires SelectionChanged, which loads it into the editor.
@@ -110,7 +110,7 @@ namespace CustomHardwareMonitor
             // The sliders are loaded below before BackColor and FrontColor are updated. Without
             // this guard their handlers would combine the new alpha with the previous entry's
             // colour and store the result in this entry.
-            Chenge = false;
+            WriteBack = false;
             if (after != ValueList.SelectedIndex && ValueList.SelectedIndex != -1)
             {
                 int index = ValueList.SelectedIndex;
@@ -130,7 +130,7 @@ namespace CustomHardwareMonitor
                 BackColor = _SettingTarget.ColorChenge[ValueList.SelectedIndex].BackColor;
                 FrontColor = _SettingTarget.ColorChenge[ValueList.SelectedIndex].FrontColor;
             }
-            else if (Chenge2 && ValueList.SelectedIndex == -1)
+            else if (ResetOnDeselect && ValueList.SelectedIndex == -1)
             {
                 Value.IsEnabled = false;
                 DelButton.IsEnabled = false;
@@ -145,7 +145,7 @@ namespace CustomHardwareMonitor
                 A_BackSlider.Value = 0d;
             }
             after = ValueList.SelectedIndex;
-            Chenge = true;
+            WriteBack = true;
             // Deletion is offered only while more than two entries remain, matching
             // DelButton_Click.
             if (ValueList.SelectedIndex != -1)
@@ -164,14 +164,14 @@ namespace CustomHardwareMonitor
         /// </summary>
         private void Value_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (Chenge)
+            if (WriteBack)
             {
-                float value2;
-                if (float.TryParse(Value.Text,out value2))
+                float newValue;
+                if (float.TryParse(Value.Text,out newValue))
                 {
-                    Chenge2 = false;
+                    ResetOnDeselect = false;
 
-                    var Temp = SettingTarget.ColorChenge[ValueList.SelectedIndex];
+                    var entry = SettingTarget.ColorChenge[ValueList.SelectedIndex];
                     _SettingTarget.ColorChenge.RemoveAt(ValueList.SelectedIndex);
                     ValueList.Items.RemoveAt(ValueList.SelectedIndex);
 
@@ -181,19 +181,19 @@ namespace CustomHardwareMonitor
                     int index = 0;
                     for (; index < _SettingTarget.ColorChenge.Count; index++)
                     {
-                        if (_SettingTarget.ColorChenge[index].Value < value2)
+                        if (_SettingTarget.ColorChenge[index].Value < newValue)
                         {
                             break;
                         }
                     }
                     // The same ValueData object is reinserted, so its colours are kept.
-                    Temp.Value = value2;
-                    _SettingTarget.ColorChenge.Insert(index, Temp);
-                    ValueList.Items.Insert(index, value2.ToString() + UnitClass.Units[_SensorType]);
+                    entry.Value = newValue;
+                    _SettingTarget.ColorChenge.Insert(index, entry);
+                    ValueList.Items.Insert(index, newValue.ToString() + UnitClass.Units[_SensorType]);
                     // after is -1 by now, so this reselection reloads the editor with the parsed
                     // value.
                     ValueList.SelectedIndex = index;
-                    Chenge2 = true;
+                    ResetOnDeselect = true;
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace CustomHardwareMonitor
             }
         }
 
-        private void FlontButton_Click(object sender, RoutedEventArgs e)
+        private void FrontButton_Click(object sender, RoutedEventArgs e)
         {
             if (ValueList.SelectedIndex != -1)
             {
@@ -248,7 +248,7 @@ namespace CustomHardwareMonitor
         /// </summary>
         private void A_BackSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (Chenge)
+            if (WriteBack)
             {
                 if (ValueList.SelectedIndex != -1)
                 {
@@ -261,7 +261,7 @@ namespace CustomHardwareMonitor
 
         private void A_FrontSlider_ValueChanged_1(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (Chenge)
+            if (WriteBack)
             {
                 if (ValueList.SelectedIndex != -1)
                 {
@@ -291,25 +291,25 @@ namespace CustomHardwareMonitor
                 // Rebuilds ColorChenge in descending Value order with a selection sort, emptying
                 // the old list as entries move across. Example: 20, 80, 50 becomes 80, 50, 20. An
                 // empty list stays empty.
-                List<ValueData> ChenList = value.ColorChenge;
+                List<ValueData> unsorted = value.ColorChenge;
                 value.ColorChenge = new List<ValueData>();
 
                 HardwareInfo info = value.InfoData as HardwareInfo;
 
                 ValueData valueData = null;
-                while (ChenList.Count != 0)
+                while (unsorted.Count != 0)
                 {
-                    for (int j = 0; j < ChenList.Count; j++)
+                    for (int j = 0; j < unsorted.Count; j++)
                     {
                         // The strict comparison picks the earliest of equal values first, so ties
                         // keep their original order.
-                        if (valueData == null || valueData.Value < ChenList[j].Value)
+                        if (valueData == null || valueData.Value < unsorted[j].Value)
                         {
-                            valueData = ChenList[j];
+                            valueData = unsorted[j];
                         }
                     }
                     value.ColorChenge.Add(valueData);
-                    ChenList.Remove(valueData);
+                    unsorted.Remove(valueData);
                     valueData = null;
                 }
 

@@ -23,8 +23,8 @@ namespace CustomHardwareMonitor
         /// 表示される値。0以上がON
         /// </summary>
         private double _value;
-        private HardwareInfoBase _Harware;
-#region IValueContorl
+        private HardwareInfoBase _Hardware;
+#region IValueControl
 
         
 
@@ -48,7 +48,7 @@ namespace CustomHardwareMonitor
                 // Unreadable input is ignored, and the current thickness stays.
                 try
                 {
-                    this.foreroundBar.StrokeThickness = XMLClass.FromXml<double>(value);
+                    this.foregroundBar.StrokeThickness = XMLClass.FromXml<double>(value);
                 }
                 catch { }
             }
@@ -114,11 +114,11 @@ namespace CustomHardwareMonitor
         {
             get
             {
-                return this.foreroundBar.Stroke;
+                return this.foregroundBar.Stroke;
             }
             set
             {
-                this.foreroundBar.Stroke = value;
+                this.foregroundBar.Stroke = value;
             }
         }
 
@@ -127,8 +127,8 @@ namespace CustomHardwareMonitor
         /// </summary>
         public double StrokeThickness
         {
-            get { return this.foreroundBar.StrokeThickness; }
-            set { this.foreroundBar.StrokeThickness = value; }
+            get { return this.foregroundBar.StrokeThickness; }
+            set { this.foregroundBar.StrokeThickness = value; }
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace CustomHardwareMonitor
                         // A range of no width (one entry, or first and last equal) shows 0, as in
                         // Progressbar, instead of 0/0.
                         double percent = ColorChenge[0].Value == ColorChenge[ColorChenge.Count - 1].Value ? 0 : (value - ColorChenge[ColorChenge.Count - 1].Value) / (ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value) * 100;
-                        CircleProgressBar.SetValue(ref foreroundBar, percent, true);    //極値の間で計算して表示
+                        CircleProgressBar.SetValue(ref foregroundBar, percent, true);    //極値の間で計算して表示
                         CircleProgressBar.SetValue(ref backgroundBar, percent, false); //極値の間で計算して表示
                     }
                 }
@@ -173,7 +173,7 @@ namespace CustomHardwareMonitor
                         {
                             value = ColorChenge[0].Value;                                                           //値が最大値を超えるので戻して、バーを表示する
                         }  
-                        CircleProgressBar.SetValue(ref foreroundBar, value, true);                              //バーを相対的な値で表示する
+                        CircleProgressBar.SetValue(ref foregroundBar, value, true);                              //バーを相対的な値で表示する
                         CircleProgressBar.SetValue(ref backgroundBar, value, false);                            //バーを相対的な値で表示する
                     }
                 }
@@ -241,11 +241,11 @@ namespace CustomHardwareMonitor
             {
                 if (value)
                 {
-                    System.Windows.Media.SolidColorBrush bursh = new System.Windows.Media.SolidColorBrush();
+                    System.Windows.Media.SolidColorBrush brush = new System.Windows.Media.SolidColorBrush();
                     // A translucent red tint with alpha 0x28 out of 0xff marks the selected
                     // control.
-                    bursh.Color = System.Windows.Media.Color.FromArgb(0x28, 0xff, 0x19, 0x19);
-                    circleProgressBar.Background = bursh;
+                    brush.Color = System.Windows.Media.Color.FromArgb(0x28, 0xff, 0x19, 0x19);
+                    circleProgressBar.Background = brush;
                 }
                 else
                 {
@@ -284,11 +284,11 @@ namespace CustomHardwareMonitor
         {
             get
             {
-                return _Harware;
+                return _Hardware;
             }
             set
             {
-                _Harware = value;
+                _Hardware = value;
             }
         }
     }

@@ -41,35 +41,35 @@ namespace CustomHardwareMonitor
         public double FontSize = 12;
         public string StringData = "";
 
-        internal ControlData(IMoveControl Trget, string data)
+        internal ControlData(IMoveControl target, string data)
         {
-            if (Trget is UserControl)
+            if (target is UserControl)
             {
-                Types.Add(Trget.GetType());
-                UserControl userControl = (UserControl)Trget;
-                TypeString = Trget.GetType().FullName;
+                Types.Add(target.GetType());
+                UserControl userControl = (UserControl)target;
+                TypeString = target.GetType().FullName;
                 // This is the type's GUID, so every widget of one type shares it.
-                id = Trget.GetType().GUID;
+                id = target.GetType().GUID;
                 Height = userControl.Height;
                 Width = userControl.Width;
-                if (Trget is IValueControl)
+                if (target is IValueControl)
                 {
-                    IValueControl valueControl = (IValueControl)Trget;
+                    IValueControl valueControl = (IValueControl)target;
                     // Holds the control's own list, not a copy, so later threshold edits show up
                     // in this record.
                     this.valueDatas = valueControl.ColorChenge;
                     valueDatas = valueControl.ColorChenge;
-                    this.HardwareInfo =((CustomHardwareMonitorLib.Plugin.IValueControl)Trget).InfoData as HardwareInfo;
+                    this.HardwareInfo =((CustomHardwareMonitorLib.Plugin.IValueControl)target).InfoData as HardwareInfo;
                 }
-                if (Trget is IFontControl)
+                if (target is IFontControl)
                 {
                     // Stored relative to ThisDirectryPath with its "#Family" part, since the work
                     // folder is a new one on each open. Load treats exactly "Meiryo UI" as a
                     // family name and any other value as a path under ThisDirectryPath.
-                    this.FontName = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontFamily.Source.Replace(MainWindow.ThisDirectryPath, "");
-                    this.FontWeightValue = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontWeight.ToOpenTypeWeight();
-                    this.FontStyleString = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontStyle.ToString();
-                    this.FontSize = ((CustomHardwareMonitorLib.Plugin.IFontControl)Trget).FontSize;
+                    this.FontName = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontFamily.Source.Replace(MainWindow.ThisDirectryPath, "");
+                    this.FontWeightValue = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontWeight.ToOpenTypeWeight();
+                    this.FontStyleString = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontStyle.ToString();
+                    this.FontSize = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontSize;
                 }
                 StringData = data;
                 // Canvas.GetLeft and GetTop give NaN for a control never positioned on a canvas.

@@ -116,18 +116,18 @@ namespace CustomHardwareMonitor
             {
                 File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Close();
             }
-            List<string> DelectPath = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
+            List<string> openFiles = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
             // Walking backwards lets RemoveAt run without shifting entries still to be checked.
             // This drops the empty piece after the trailing newline that Get writes.
-            for (int i = DelectPath.Count - 1; i >= 0; i--)
+            for (int i = openFiles.Count - 1; i >= 0; i--)
             {
-                if (DelectPath[i] == "")
+                if (openFiles[i] == "")
                 {
-                    DelectPath.RemoveAt(i);
+                    openFiles.RemoveAt(i);
                 }
             }
             // This is an exact, case-sensitive string match on the path.
-            if (DelectPath.Contains(MainWindow.ThisFilePath))
+            if (openFiles.Contains(MainWindow.ThisFilePath))
             {
                 AutoOpenCheckBox.IsChecked = true;
             }
@@ -537,7 +537,7 @@ namespace CustomHardwareMonitor
                 MainWindow.MainData.Administrator = true;
                 // When the app is not yet elevated, the user is asked to save. The save happens
                 // only if the data differs from the last saved snapshot, and Open is set first.
-                if (!App.IsAdministrator2())
+                if (!App.IsAdministrator())
                 {
                     if (MessageBox.Show("一度終了されます\n保存しますか?", "警告", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                     {
@@ -554,7 +554,7 @@ namespace CustomHardwareMonitor
             else
             {
                 MainWindow.MainData.Administrator = false;
-                if (App.IsAdministrator2())
+                if (App.IsAdministrator())
                 {
                     MessageBox.Show("管理者権限から戻すと一部のデータが取得できなくなる可能性があります", "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
@@ -572,10 +572,10 @@ namespace CustomHardwareMonitor
         {
             // This inverts the slider back to an opacity. A value of 25 gives (100 - 25) / 100 =
             // 0.75.
-            double brad = (100 - Transparency2.Value) / 100;
-            MainWindow.Opacity = brad;
+            double opacity = (100 - Transparency2.Value) / 100;
+            MainWindow.Opacity = opacity;
 
-            MainWindow.MainData.Transparency = brad;
+            MainWindow.MainData.Transparency = opacity;
         }
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
@@ -712,30 +712,30 @@ namespace CustomHardwareMonitor
             {
                 File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Close();
             }
-            List<string> DelectPath = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
-            for (int i = DelectPath.Count - 1; i >= 0; i--)
+            List<string> openFiles = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
+            for (int i = openFiles.Count - 1; i >= 0; i--)
             {
-                if (DelectPath[i] == "")
+                if (openFiles[i] == "")
                 {
-                    DelectPath.RemoveAt(i);
+                    openFiles.RemoveAt(i);
                 }
             }
             // The file is rewritten only when this layout's membership changes, but AutoSave
             // always follows the checkbox.
-            if (DelectPath.Contains(MainWindow.ThisFilePath))
+            if (openFiles.Contains(MainWindow.ThisFilePath))
             {
                 if (!AutoOpenCheckBox.IsChecked.Value)
                 {
-                    DelectPath.Remove(MainWindow.ThisFilePath);
-                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), Get(DelectPath));
+                    openFiles.Remove(MainWindow.ThisFilePath);
+                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), JoinLines(openFiles));
                 }
             }
             else
             {
                 if (AutoOpenCheckBox.IsChecked.Value)
                 {
-                    DelectPath.Add(MainWindow.ThisFilePath);
-                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), Get(DelectPath));
+                    openFiles.Add(MainWindow.ThisFilePath);
+                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), JoinLines(openFiles));
                 }
             }
             MainWindow.MainData.AutoSave = AutoOpenCheckBox.IsChecked.Value;
@@ -745,7 +745,7 @@ namespace CustomHardwareMonitor
         /// Every path gets a trailing "\n", so paths a and b give "a\nb\n". The last empty piece is
         /// dropped again on read.
         /// </summary>
-        private string Get(List<string> paths)
+        private string JoinLines(List<string> paths)
         {
             string text = "";
             for (int i = 0; i < paths.Count; i++)

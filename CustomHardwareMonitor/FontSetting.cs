@@ -60,15 +60,15 @@ namespace CustomHardwareMonitor
                         _FontControl = value;
                         // A family missing from the list falls back to the first entry. With
                         // duplicates, the last match wins.
-                        int FIndex = 0;
+                        int familyIndex = 0;
                         for (int i = 0; i < fontFamilies.Count; i++)
                         {
                             if (fontFamilies[i].Source == value.FontFamily.Source)
                             {
-                                FIndex = i;
+                                familyIndex = i;
                             }
                         }
-                        FontComboBox.SelectedIndex = FIndex;
+                        FontComboBox.SelectedIndex = familyIndex;
                         // IndexOf gives -1 when the family doesn't offer the saved style or
                         // weight, which clears the box; the handlers ignore -1.
                         FontStyleComboBox.SelectedIndex = FontStylesList.IndexOf(FontStyle);
@@ -76,12 +76,12 @@ namespace CustomHardwareMonitor
                         // Blocks SizeChenge while the box is loaded from the control, so that a
                         // ValueChenge raised here isn't written back.
                         OkChenge = false;
-                        double d = value.FontSize;
+                        double fontSize = value.FontSize;
                         FontSizeNumber.NumericValue = (double)value.FontSize;
                         OkChenge = true;
                         value.FontStyle = FontStyle;
                         value.FontWeight = FontWeight;
-                        value.FontSize = d;
+                        value.FontSize = fontSize;
                     }
                 }
                 catch
@@ -90,14 +90,14 @@ namespace CustomHardwareMonitor
                 }
             }
         }
-        void SizeChenge(CustomHardwareMonitor.Controls.NumericUpDown o)
+        void SizeChenge(CustomHardwareMonitor.Controls.NumericUpDown numericUpDown)
         {
             if (OkChenge)
             {
-                _FontControl.FontSize = o.NumericValue;
-                if (_FontControl.FontSize != o.NumericValue)
+                _FontControl.FontSize = numericUpDown.NumericValue;
+                if (_FontControl.FontSize != numericUpDown.NumericValue)
                 {
-                    _FontControl.FontSize = (double)o.NumericValue;
+                    _FontControl.FontSize = (double)numericUpDown.NumericValue;
                 }
             }
         }

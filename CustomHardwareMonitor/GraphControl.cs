@@ -59,9 +59,9 @@ namespace CustomHardwareMonitor
             set
             {
                 this._value = value;
-                // value2 is the plotted height as a percentage of the canvas. It is the raw value
+                // percent is the plotted height as a percentage of the canvas. It is the raw value
                 // when there is no ColorChenge range.
-                double value2 = value;//段階式普通位置
+                double percent = value;//段階式普通位置
                 // When the value is at or above the last entry, it is clamped to the first entry
                 // and mapped onto 0–100 between them. Example: last 20, first 70, value 45 gives
                 // (45-20)/(70-20)*100 = 50. A value below the last entry, or a range of no width,
@@ -74,11 +74,11 @@ namespace CustomHardwareMonitor
                         {
                             value = ColorChenge[0].Value;
                         }
-                        value2 = ColorChenge[0].Value == ColorChenge[ColorChenge.Count - 1].Value ? 0 : ((value - ColorChenge[ColorChenge.Count - 1].Value)) / ((ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value)) * 100;
+                        percent = ColorChenge[0].Value == ColorChenge[ColorChenge.Count - 1].Value ? 0 : ((value - ColorChenge[ColorChenge.Count - 1].Value)) / ((ColorChenge[0].Value - ColorChenge[ColorChenge.Count - 1].Value)) * 100;
                     }
                     else
                     {
-                        value2 = 0;
+                        percent = 0;
                     }
                 }
                 else
@@ -89,10 +89,10 @@ namespace CustomHardwareMonitor
                         {
                             value = ColorChenge[0].Value;
                         }
-                        value2 = value;
+                        percent = value;
                     }
                 }
-                Data.Add(value2);
+                Data.Add(percent);
                 Data.RemoveAt(0);
                 // Only one graph Path lives on the canvas. The previous one is removed before
                 // rebuilding, and the grid lines from BackSet are left in place.
@@ -109,18 +109,18 @@ namespace CustomHardwareMonitor
 
                 // With 50 samples there are 49 gaps. Example: width 245 gives 5 px between
                 // samples.
-                double w = Canvas1.Width / (Data.Count - 1);
+                double step = Canvas1.Width / (Data.Count - 1);
                 for (int i = 0; i < Data.Count; i++)
                 {
                     if (i != 0)
                     {
                         // Maps 0 to the bottom and 100 to the top. Example: height 200 and sample
                         // 25 give y = 200 - 50 = 150.
-                        myPathFigure.Segments.Add(new LineSegment(new Point((w) * i, Canvas1.Height - Canvas1.Height * (Data[i] / 100)), true));
+                        myPathFigure.Segments.Add(new LineSegment(new Point(step * i, Canvas1.Height - Canvas1.Height * (Data[i] / 100)), true));
                     }
                     else
                     {
-                        myPathFigure.Segments.Add(new LineSegment(new Point((w) * i, Canvas1.Height - Canvas1.Height * (Data[i] / 100)), false));
+                        myPathFigure.Segments.Add(new LineSegment(new Point(step * i, Canvas1.Height - Canvas1.Height * (Data[i] / 100)), false));
                     }
                 }
                 myPathFigure.Segments.Add(new LineSegment(new Point(Canvas1.Width, Canvas1.Height), false));

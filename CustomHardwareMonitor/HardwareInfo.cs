@@ -167,29 +167,29 @@ namespace CustomHardwareMonitor
                 return;
             }
             // Line now holds the hardware and all its parents, with the top-level parent on top.
-            setData(hardware);
+            PushWithParents(hardware);
 
             IHardware[] nowhardware = this.Computer.Hardware;
             while (this.Line.Count != 0)
             {
                 int number = 0;
-                OpenHardwareMonitor.Hardware.IHardware no1 = this.Line.Pop();
+                IHardware pathHardware = this.Line.Pop();
                 for (int i = 0; i < nowhardware.Length; i++)
                 {
-                    if (nowhardware[i].HardwareType == no1.HardwareType || ((no1.HardwareType == HardwareType.GpuAti || no1.HardwareType == HardwareType.GpuNvidia) && (nowhardware[i].HardwareType == HardwareType.GpuNvidia || nowhardware[i].HardwareType == HardwareType.GpuAti)))
+                    if (nowhardware[i].HardwareType == pathHardware.HardwareType || ((pathHardware.HardwareType == HardwareType.GpuAti || pathHardware.HardwareType == HardwareType.GpuNvidia) && (nowhardware[i].HardwareType == HardwareType.GpuNvidia || nowhardware[i].HardwareType == HardwareType.GpuAti)))
                     {
                         // Matches by reference. number counts the earlier siblings of the same
                         // kind, giving the position GetHard uses.
-                        if (nowhardware[i] == no1)
+                        if (nowhardware[i] == pathHardware)
                         {
                             HardwereData nextdata = new HardwereData()
                             {
                                 HardwereTypeNumber = number,
-                                HardwareType = no1.HardwareType,
-                                Name = no1.Name
+                                HardwareType = pathHardware.HardwareType,
+                                Name = pathHardware.Name
                             };
                             current.Child = nextdata;
-                            nowhardware = no1.SubHardware;
+                            nowhardware = pathHardware.SubHardware;
                             current = nextdata;
                         }
                         else
@@ -201,12 +201,12 @@ namespace CustomHardwareMonitor
             }
         }
 
-        private void setData(IHardware hardware)
+        private void PushWithParents(IHardware hardware)
         {
             this.Line.Push(hardware);
             if (hardware.Parent != null)
             {
-                setData(hardware.Parent);
+                PushWithParents(hardware.Parent);
             }
         }
     }

@@ -23,9 +23,9 @@ namespace CustomHardwareMonitor
         #region ヘッダ
         /// <summary>コンピュータのヘッダ(簡単にコンピュータのみ選択できるように)</summary>
         TreeViewItem MachineHeader;
-        #region Hardweras
+        #region Hardwares
         /// <summary>ハードウェアとヘッダの結びつき</summary>
-        private Dictionary<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware> Hardweras = new Dictionary<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware>();
+        private Dictionary<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware> Hardwares = new Dictionary<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware>();
         #endregion
         #endregion
 
@@ -50,9 +50,9 @@ namespace CustomHardwareMonitor
                 Load = false;
                 SelectChenge = false;
                 Tree.Items.Clear();
-                // Hardweras is rebuilt with the tree. Its keys are the new TreeViewItems, so stale
+                // Hardwares is rebuilt with the tree. Its keys are the new TreeViewItems, so stale
                 // entries would never match.
-                Hardweras.Clear();
+                Hardwares.Clear();
                 // An unset label still shows its XAML placeholder. Assigning null gives it the
                 // machine-name display before the tree is built.
                 if (((NameText)value).NameLabel.Content.ToString() == "Label")
@@ -65,7 +65,7 @@ namespace CustomHardwareMonitor
                 MachineHeader = item;
                 Tree.Items.Add(item);
                 // Every hardware node, including sub-hardware, goes under the machine header. The
-                // machine header itself has no Hardweras entry.
+                // machine header itself has no Hardwares entry.
                 GetHard(MainWindow.computer.Hardware, item);
                 _Target = value;
                 // Filled for every target, so a hardware label doesn't keep the previous label's
@@ -83,7 +83,7 @@ namespace CustomHardwareMonitor
                         ((NameText)this._Target).datas.Hard = true;
                         // Matches by reference to the IHardware instance. If no tree node holds
                         // it, nothing is selected.
-                        foreach (KeyValuePair<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware> pair in Hardweras)
+                        foreach (KeyValuePair<TreeViewItem, OpenHardwareMonitor.Hardware.IHardware> pair in Hardwares)
                         {
                             if (pair.Value == ((NameText)value).datas.HardwareInfo.Hardware)
                             {
@@ -139,7 +139,7 @@ namespace CustomHardwareMonitor
                 treeitem.IsExpanded = true;
                 item.Header = hardwares[i].Name;
                 treeitem.Items.Add(item);
-                Hardweras.Add(item, hardwares[i]);
+                Hardwares.Add(item, hardwares[i]);
                 GetHard(hardwares[i].SubHardware, item);
             }
         }
@@ -180,7 +180,7 @@ namespace CustomHardwareMonitor
             // machine-name or "None" display.
             if (Tree.SelectedItem != MachineHeader && Tree.SelectedItem != null)
             {
-                ((NameText)this._Target).Hardware = Hardweras[(TreeViewItem)Tree.SelectedItem];
+                ((NameText)this._Target).Hardware = Hardwares[(TreeViewItem)Tree.SelectedItem];
             }
             else
             {

@@ -99,11 +99,11 @@ namespace CustomHardwareMonitor
                     SolidColorBrush BackBrushSolid = new SolidColorBrush();
                     // Alpha 40 of 255 is about 16% opacity, a faint red tint over the image.
                     BackBrushSolid.Color = Color.FromArgb(40, 255, 25, 25);
-                    Gird.Background = BackBrushSolid;
+                    Grid.Background = BackBrushSolid;
                 }
                 else
                 {
-                    Gird.Background = null;
+                    Grid.Background = null;
                 }
                 _Select = value;
             }

@@ -38,9 +38,9 @@ namespace CustomHardwareMonitor
         /// </summary>
         Dictionary<string, MethodReference> OKMethod = new Dictionary<string, MethodReference>();
 
-        Dictionary<string, MethodReference> MethodD = new Dictionary<string, MethodReference>();
+        Dictionary<string, MethodReference> Methods = new Dictionary<string, MethodReference>();
 
-        Dictionary<string, TypeDefinition> TypeReferences = new Dictionary<string, TypeDefinition>();
+        Dictionary<string, TypeDefinition> TypeDefinitions = new Dictionary<string, TypeDefinition>();
         
         private bool _CanUsePInvoke;
         public bool CanUsePInvoke
@@ -91,9 +91,9 @@ namespace CustomHardwareMonitor
                 return true;
             }
 
-            if (TypeReferences.ContainsKey(typeDefinition.BaseType.GetElementType().FullName))
+            if (TypeDefinitions.ContainsKey(typeDefinition.BaseType.GetElementType().FullName))
             {
-                return TypeBaseCheck(TypeReferences[typeDefinition.BaseType.GetElementType().FullName]);
+                return TypeBaseCheck(TypeDefinitions[typeDefinition.BaseType.GetElementType().FullName]);
             }
 
             if (UseNameSpace.Contains(typeDefinition.BaseType.Namespace) || UseClassName.Contains(ChengeNum.Replace(typeDefinition.BaseType.GetElementType().FullName,"",100)))
@@ -115,8 +115,8 @@ namespace CustomHardwareMonitor
             _Streams = new Stream[0];
             _Path = Path;
 
-            TypeReferences.Clear();
-            MethodD.Clear();
+            TypeDefinitions.Clear();
+            Methods.Clear();
             OKMethod.Clear();
             for (int I = 0; I < Path.Length; I++)
             {
@@ -128,22 +128,22 @@ namespace CustomHardwareMonitor
                 AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
                 Opened.Add(assemblyDefinition);
                 Opened.Add(assemblyResolver);
-                List<TypeDefinition> typeReferences = assemblyDefinition.MainModule.GetTypes().ToList();
+                List<TypeDefinition> typeDefinitions = assemblyDefinition.MainModule.GetTypes().ToList();
 
-                for (int J = 0; J < typeReferences.Count; J++)
+                for (int J = 0; J < typeDefinitions.Count; J++)
                 {
                     // Add throws if two given assemblies define the same type or method full name.
                     // Nested types at any depth are collected with the top-level ones.
-                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
-                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    TypeDefinitions.Add(typeDefinitions[J].FullName, typeDefinitions[J]);
+                    for (int j = 0; j < typeDefinitions[J].Methods.Count; j++)
                     {
-                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                        Methods.Add(typeDefinitions[J].Methods[j].FullName, typeDefinitions[J].Methods[j]);
                     }
                 }
             }
 
             // クラスの派生元が適正かをだす
-            foreach (var item in TypeReferences)
+            foreach (var item in TypeDefinitions)
             {
                 // All base checks finish before any method check starts.
                 if (!TypeBaseCheck(item.Value))
@@ -152,7 +152,7 @@ namespace CustomHardwareMonitor
                 }
             }
 
-            foreach (var item in MethodD)
+            foreach (var item in Methods)
             {
                 if (!OKMethod.ContainsKey(item.Key) && !CheckMethod(item.Value))
                 {
@@ -170,28 +170,28 @@ namespace CustomHardwareMonitor
             _Streams = streams;
             _Path = new string[0];
 
-            TypeReferences.Clear();
-            MethodD.Clear();
+            TypeDefinitions.Clear();
+            Methods.Clear();
             OKMethod.Clear();
             // InMemory reads each stream fully while the assembly is loaded.
             ReaderParameters readerParameters = new ReaderParameters(ReadingMode.Deferred) { InMemory = true };
 
             for (int I = 0; I < streams.Length; I++)
             {
-                List<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I], readerParameters).MainModule.GetTypes().ToList();
+                List<TypeDefinition> typeDefinitions = AssemblyDefinition.ReadAssembly(streams[I], readerParameters).MainModule.GetTypes().ToList();
 
-                for (int J = 0; J < typeReferences.Count; J++)
+                for (int J = 0; J < typeDefinitions.Count; J++)
                 {
-                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
-                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    TypeDefinitions.Add(typeDefinitions[J].FullName, typeDefinitions[J]);
+                    for (int j = 0; j < typeDefinitions[J].Methods.Count; j++)
                     {
-                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                        Methods.Add(typeDefinitions[J].Methods[j].FullName, typeDefinitions[J].Methods[j]);
                     }
                 }
             }
 
             // クラスの派生元が適正かをだす
-            foreach (var item in TypeReferences)
+            foreach (var item in TypeDefinitions)
             {
                 if (!TypeBaseCheck(item.Value))
                 {
@@ -199,7 +199,7 @@ namespace CustomHardwareMonitor
                 }
             }
 
-            foreach (var item in MethodD)
+            foreach (var item in Methods)
             {
                 if (!OKMethod.ContainsKey(item.Key) && !CheckMethod(item.Value))
                 {
@@ -218,8 +218,8 @@ namespace CustomHardwareMonitor
         public IList<Type> LoadDll(params string[] Path)
         {
             _Path = Path;
-            TypeReferences.Clear();
-            MethodD.Clear();
+            TypeDefinitions.Clear();
+            Methods.Clear();
             OKMethod.Clear();
             for (int I = 0; I < Path.Length; I++)
             {
@@ -229,23 +229,23 @@ namespace CustomHardwareMonitor
                 AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
                 Opened.Add(assemblyDefinition);
                 Opened.Add(assemblyResolver);
-                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = assemblyDefinition.MainModule.Types;
+                Mono.Collections.Generic.Collection<TypeDefinition> typeDefinitions = assemblyDefinition.MainModule.Types;
 
-                for (int J = 0; J < typeReferences.Count; J++)
+                for (int J = 0; J < typeDefinitions.Count; J++)
                 {
-                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
-                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    TypeDefinitions.Add(typeDefinitions[J].FullName, typeDefinitions[J]);
+                    for (int j = 0; j < typeDefinitions[J].Methods.Count; j++)
                     {
-                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                        Methods.Add(typeDefinitions[J].Methods[j].FullName, typeDefinitions[J].Methods[j]);
                     }
                     // Nested types share the dictionaries with top-level ones, so a duplicate full
                     // name throws here as well.
-                    for (int j = 0; j < typeReferences[J].NestedTypes.Count; j++)
+                    for (int j = 0; j < typeDefinitions[J].NestedTypes.Count; j++)
                     {
-                        TypeReferences.Add(typeReferences[J].NestedTypes[j].FullName, typeReferences[J].NestedTypes[j]);
-                        for (int u = 0; u < typeReferences[J].NestedTypes[j].Methods.Count; u++)
+                        TypeDefinitions.Add(typeDefinitions[J].NestedTypes[j].FullName, typeDefinitions[J].NestedTypes[j]);
+                        for (int u = 0; u < typeDefinitions[J].NestedTypes[j].Methods.Count; u++)
                         {
-                            MethodD.Add(typeReferences[J].NestedTypes[j].Methods[u].FullName, typeReferences[J].NestedTypes[j].Methods[u]);
+                            Methods.Add(typeDefinitions[J].NestedTypes[j].Methods[u].FullName, typeDefinitions[J].NestedTypes[j].Methods[u]);
                         }
                     }
                 }
@@ -253,16 +253,16 @@ namespace CustomHardwareMonitor
 
             List<Type> Types = new List<Type>();
             // クラスの派生元が適正かをだす
-            foreach (var item in TypeReferences)
+            foreach (var item in TypeDefinitions)
             {
                 if (TypeBaseCheck(item.Value))
                 {
                     bool ok = true;
-                    foreach (var item1 in item.Value.Methods)
+                    foreach (var method in item.Value.Methods)
                     {
                         // The loop keeps going after a failure. One failing method is enough to
                         // exclude the type.
-                        if (!CheckMethod(item1))
+                        if (!CheckMethod(method))
                         {
                             ok = false;
                         }
@@ -287,28 +287,28 @@ namespace CustomHardwareMonitor
             // Clearing _Path leaves CanUsePInvoke no file paths to reload.
             _Streams= streams;
             _Path = new string[0];
-                TypeReferences.Clear();
-            MethodD.Clear();
+                TypeDefinitions.Clear();
+            Methods.Clear();
             OKMethod.Clear();
 
             for (int I = 0; I < streams.Length; I++)
             {
 
-                Mono.Collections.Generic.Collection<TypeDefinition> typeReferences = AssemblyDefinition.ReadAssembly(streams[I]).MainModule.Types;
+                Mono.Collections.Generic.Collection<TypeDefinition> typeDefinitions = AssemblyDefinition.ReadAssembly(streams[I]).MainModule.Types;
 
-                for (int J = 0; J < typeReferences.Count; J++)
+                for (int J = 0; J < typeDefinitions.Count; J++)
                 {
-                    TypeReferences.Add(typeReferences[J].FullName, typeReferences[J]);
-                    for (int j = 0; j < typeReferences[J].Methods.Count; j++)
+                    TypeDefinitions.Add(typeDefinitions[J].FullName, typeDefinitions[J]);
+                    for (int j = 0; j < typeDefinitions[J].Methods.Count; j++)
                     {
-                        MethodD.Add(typeReferences[J].Methods[j].FullName, typeReferences[J].Methods[j]);
+                        Methods.Add(typeDefinitions[J].Methods[j].FullName, typeDefinitions[J].Methods[j]);
                     }
-                    for (int j = 0; j < typeReferences[J].NestedTypes.Count; j++)
+                    for (int j = 0; j < typeDefinitions[J].NestedTypes.Count; j++)
                     {
-                        TypeReferences.Add(typeReferences[J].NestedTypes[j].FullName, typeReferences[J].NestedTypes[j]);
-                        for (int u = 0; u < typeReferences[J].NestedTypes[j].Methods.Count; u++)
+                        TypeDefinitions.Add(typeDefinitions[J].NestedTypes[j].FullName, typeDefinitions[J].NestedTypes[j]);
+                        for (int u = 0; u < typeDefinitions[J].NestedTypes[j].Methods.Count; u++)
                         {
-                            MethodD.Add(typeReferences[J].NestedTypes[j].Methods[u].FullName, typeReferences[J].NestedTypes[j].Methods[u]);
+                            Methods.Add(typeDefinitions[J].NestedTypes[j].Methods[u].FullName, typeDefinitions[J].NestedTypes[j].Methods[u]);
                         }
                     }
                 }
@@ -316,14 +316,14 @@ namespace CustomHardwareMonitor
 
             List<Type> Types = new List<Type>();
             // クラスの派生元が適正かをだす
-            foreach (var item in TypeReferences)
+            foreach (var item in TypeDefinitions)
             {
                 if (TypeBaseCheck(item.Value))
                 {
                     bool ok = true;
-                    foreach (var item1 in item.Value.Methods)
+                    foreach (var method in item.Value.Methods)
                     {
-                        if (!CheckMethod(item1))
+                        if (!CheckMethod(method))
                         {
                             ok = false;
                         }
@@ -377,7 +377,7 @@ namespace CustomHardwareMonitor
         bool CheckType(TypeReference typeReference)
         {
             TypeReference type = typeReference.GetElementType();
-            if (TypeReferences.ContainsKey(type.FullName))
+            if (TypeDefinitions.ContainsKey(type.FullName))
             {
                 return true;
             }

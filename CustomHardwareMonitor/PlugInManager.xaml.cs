@@ -215,7 +215,7 @@ namespace CustomHardwareMonitor
 		void SetAssembly(string path)
 		{
 			List<System.IO.Stream> streams = new List<System.IO.Stream>();
-			string PlugInData = "";
+			string plugInDataXml = "";
 			using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 			{
 				foreach (ZipArchiveEntry item in archive.Entries)
@@ -236,14 +236,14 @@ namespace CustomHardwareMonitor
 					{
 						using (var reader = new System.IO.StreamReader(item.Open()))
 						{
-							PlugInData = reader.ReadToEnd();
+							plugInDataXml = reader.ReadToEnd();
 						}
 					}
 				}
-				var res = plugInClass.CheckDll(streams.ToArray());
-				if (res != null)
+				var error = plugInClass.CheckDll(streams.ToArray());
+				if (error != null)
 				{
-					MessageBox.Show("このプラグインは" + res + "で\n安全性を確認できませんので読み込みできません。\nプラグインの開発者である場合はMelvabexへ要望をお願いします","読み込みの問題",MessageBoxButton.OK,MessageBoxImage.Error);
+					MessageBox.Show("このプラグインは" + error + "で\n安全性を確認できませんので読み込みできません。\nプラグインの開発者である場合はMelvabexへ要望をお願いします","読み込みの問題",MessageBoxButton.OK,MessageBoxImage.Error);
 					return;
 				}
 				for (int i = 0; i < streams.Count; i++)
@@ -251,7 +251,7 @@ namespace CustomHardwareMonitor
 					streams[i].Close();
 				}
 			}
-			if (PlugInData == "")
+			if (plugInDataXml == "")
 			{
 				MessageBox.Show("プラグインの定義ファイル「plugindata.xml」が見つかりませんでした。", "プラグインが無効です", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
@@ -260,21 +260,21 @@ namespace CustomHardwareMonitor
 				using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
 				{
 					string directrypath = null;
-					var plugInData = XMLClass.FromXml<PlugInData>(PlugInData);
-					int data = -1;
+					var plugInData = XMLClass.FromXml<PlugInData>(plugInDataXml);
+					int installed = -1;
 					for (int i = 0; i < MainData.PluginAssemblyDatas.Count; i++)
 					{
 						if (MainData.PluginAssemblyDatas[i].PlugInData.PlugInGuid.ToString() == plugInData.PlugInGuid.ToString())
 						{
-							data = i;
+							installed = i;
 						}
 					}
-					if (data != -1)
+					if (installed != -1)
 					{
 						var Message = "";
-						if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) == new Version(plugInData.Version))
+						if (new Version(MainData.PluginAssemblyDatas[installed].PlugInData.Version) == new Version(plugInData.Version))
 							Message = "存在するプラグインです\n等しいバージョンですがインストールしますか?";
-						else if (new Version(MainData.PluginAssemblyDatas[data].PlugInData.Version) <= new Version(plugInData.Version))
+						else if (new Version(MainData.PluginAssemblyDatas[installed].PlugInData.Version) <= new Version(plugInData.Version))
 							Message = "存在するプラグインです\nバージョンアップしますか";
 						else
 							Message = "存在するプラグインです\n現在より古いバージョンですがインストールしますか？";
@@ -354,7 +354,7 @@ namespace CustomHardwareMonitor
 		{
 			var DInfo = new System.IO.DirectoryInfo(dllDirectry);
 			var FileInfos = DInfo.GetFiles();
-			bool IsError = false;
+			bool IsAdded = false;
 
 			var Assm = new PluginAssemblyData();
 			Assm.Name = plugInData.Name;
@@ -409,10 +409,10 @@ namespace CustomHardwareMonitor
 				{
 					DllsName.Items.Add(plugInData.Name);
 					MainData.PluginAssemblyDatas.Add(Assm);
-					IsError = true;
+					IsAdded = true;
 				}
 			}
-			return IsError;
+			return IsAdded;
 		}
 		private void Button_Click_1(object sender, RoutedEventArgs e)
 		{

@@ -14,7 +14,7 @@ namespace CustomHardwareMonitor
   partial class ProgressBar : UserControl, IValueControl, IMoveControl
   {
     private Size AfterSize;
-    private HardwareInfoBase _Harware;
+    private HardwareInfoBase _Hardware;
 
     /// <summary>
     /// Always returns an empty string and ignores assignments, so the saved layout holds no extra
@@ -74,9 +74,9 @@ namespace CustomHardwareMonitor
       set
       {
         if (value)
-          Gird.Background = new SolidColorBrush() { Color = System.Windows.Media.Color.FromArgb(40, 255, 25, 25) };
+          Grid.Background = new SolidColorBrush() { Color = System.Windows.Media.Color.FromArgb(40, 255, 25, 25) };
         else
-          this.Gird.Background = null;
+          this.Grid.Background = null;
       }
     }
 
@@ -127,9 +127,9 @@ namespace CustomHardwareMonitor
         // and last equal, the bar shows 0.
         if (this.ColorChenge.Count >= 2)
         {
-          double f = this.ColorChenge[0].Value - this._ColorChenge[this.ColorChenge.Count - 1].Value;
+          double range = this.ColorChenge[0].Value - this._ColorChenge[this.ColorChenge.Count - 1].Value;
 
-          this.varbar.Value = f == 0 ? 0 : (value - this._ColorChenge[this._ColorChenge.Count - 1].Value) / f * 100;
+          this.varbar.Value = range == 0 ? 0 : (value - this._ColorChenge[this._ColorChenge.Count - 1].Value) / range * 100;
         }
         else
           this.varbar.Value = 0;
@@ -183,12 +183,12 @@ namespace CustomHardwareMonitor
     {
       get
       {
-        return this._Harware;
+        return this._Hardware;
       }
 
       set
       {
-        this._Harware = value;
+        this._Hardware = value;
       }
     }
 
@@ -213,10 +213,10 @@ namespace CustomHardwareMonitor
         // same value again leaves the size alone.
         if (value != this._Side)
         {
-          double f = this.Height;
+          double height = this.Height;
 
           this.Height = this.Width;
-          this.Width = f;
+          this.Width = height;
         }
 
         if (value)

@@ -15,7 +15,7 @@ namespace CustomHardwareMonitor.Controls
 
     //変更通知のデリゲートの宣言
     public Action<NumericUpDown> ValueChenge;
-    int selectl;
+    int caretIndex;
     bool Chenge = false;
 
     public NumericUpDown()
@@ -94,11 +94,11 @@ namespace CustomHardwareMonitor.Controls
       // skip it.
       if (!this.Chenge)
       {
-        if (double.TryParse(this.TextBox1.Text, out double ff))
+        if (double.TryParse(this.TextBox1.Text, out double number))
         {
           this.After = this.TextBox1.Text;
-          this.NumericValue = ff;
-          this.selectl = this.TextBox1.CaretIndex; ;
+          this.NumericValue = number;
+          this.caretIndex = this.TextBox1.CaretIndex; ;
           this.ValueChenge(this);
           this.Chenge = false;
         }
@@ -106,7 +106,7 @@ namespace CustomHardwareMonitor.Controls
         {
           this.Chenge = true;
           this.TextBox1.Text = After;
-          this.TextBox1.CaretIndex = selectl;
+          this.TextBox1.CaretIndex = caretIndex;
         }
       }
       else
@@ -123,7 +123,7 @@ namespace CustomHardwareMonitor.Controls
     private void TextBox1_SelectionChanged(object sender, RoutedEventArgs e)
     {
       // Tracks the caret so a rejected edit can put it back.
-      this.selectl = this.TextBox1.CaretIndex;
+      this.caretIndex = this.TextBox1.CaretIndex;
     }
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -38,15 +38,15 @@ namespace CustomHardwareMonitor.Update
     /// Returns null on any download or parse failure, after writing the message to the console.
     /// Callers must check for null. Escaped "\/" is turned into "/" before parsing.
     /// </summary>
-    internal static List<UpdateAppClass> Analysis(string s)
+    internal static List<UpdateAppClass> Analysis(string url)
     {
       System.Net.WebClient wc = new System.Net.WebClient();
-      List<UpdateAppClass> t = null;
+      List<UpdateAppClass> updates = null;
 
       wc.Encoding = Encoding.UTF8;
       try
       {
-        t = JsonConvert.DeserializeObject<List<UpdateAppClass>>(wc.DownloadString(s).Replace("\\/", "/"));
+        updates = JsonConvert.DeserializeObject<List<UpdateAppClass>>(wc.DownloadString(url).Replace("\\/", "/"));
       }
       catch (Exception e)
       {
@@ -55,7 +55,7 @@ namespace CustomHardwareMonitor.Update
 
       wc.Dispose();
 
-      return t;
+      return updates;
     }
   }
 }
