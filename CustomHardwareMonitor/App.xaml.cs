@@ -45,7 +45,7 @@ namespace CustomHardwareMonitor
             string command = "\"" + System.Windows.Forms.Application.ExecutablePath + "\" \"%1\"";
             // The key name is the product name with "0" appended, and the extension key points at
             // it.
-            string keyName = System.Windows.Forms.Application.ProductName + 0d.ToString();
+            string keyName = System.Windows.Forms.Application.ProductName + "0";
             string friendlyName = "CustomHardwareMonitor File";
 
             string verbName = "open";

@@ -49,10 +49,10 @@ namespace CustomHardwareMonitor
             
             // Both colours start opaque white, and the editing controls stay disabled until an
             // entry is selected.
-            BackButton.Background = new SolidColorBrush(new Color() { A = 255, R = 255, G = 255, B = 255 });
-            FrontButton.Background = new SolidColorBrush(new Color() { A = 255, R = 255, G = 255, B = 255 });
-            BackColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
-            FrontColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
+            BackButton.Background = new SolidColorBrush(Colors.White);
+            FrontButton.Background = new SolidColorBrush(Colors.White);
+            BackColor = Colors.White;
+            FrontColor = Colors.White;
             Value.IsEnabled = false;
             DelButton.IsEnabled = false;
             FrontButton.IsEnabled = false;
@@ -69,8 +69,8 @@ namespace CustomHardwareMonitor
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            BackColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
-            FrontColor = new Color() { A = 255, R = 255, G = 255, B = 255 };
+            BackColor = Colors.White;
+            FrontColor = Colors.White;
             int source = 0;
             for (int i = 0; i < _SettingTarget.ColorChenge.Count; i++)
             {

@@ -26,7 +26,7 @@ namespace CustomHardwareMonitor
                 _CircleProgressBar = (CircularProgressControl)value;
                 // Writing the text raises Text1_TextChanged, which assigns the same thickness back
                 // to the control.
-                Text1.Text = (_CircleProgressBar.StrokeThickness).ToString();
+                Text1.Text = _CircleProgressBar.StrokeThickness.ToString();
             }
         }
 

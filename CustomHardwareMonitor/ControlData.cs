@@ -58,18 +58,17 @@ namespace CustomHardwareMonitor
                     // Holds the control's own list, not a copy, so later threshold edits show up
                     // in this record.
                     this.valueDatas = valueControl.ColorChenge;
-                    valueDatas = valueControl.ColorChenge;
-                    this.HardwareInfo =((CustomHardwareMonitorLib.Plugin.IValueControl)target).InfoData as HardwareInfo;
+                    this.HardwareInfo = valueControl.InfoData as HardwareInfo;
                 }
-                if (target is IFontControl)
+                if (target is IFontControl fontControl)
                 {
                     // Stored relative to ThisDirectryPath with its "#Family" part, since the work
                     // folder is a new one on each open. Load treats exactly "Meiryo UI" as a
                     // family name and any other value as a path under ThisDirectryPath.
-                    this.FontName = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontFamily.Source.Replace(MainWindow.ThisDirectryPath, "");
-                    this.FontWeightValue = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontWeight.ToOpenTypeWeight();
-                    this.FontStyleString = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontStyle.ToString();
-                    this.FontSize = ((CustomHardwareMonitorLib.Plugin.IFontControl)target).FontSize;
+                    this.FontName = fontControl.FontFamily.Source.Replace(MainWindow.ThisDirectryPath, "");
+                    this.FontWeightValue = fontControl.FontWeight.ToOpenTypeWeight();
+                    this.FontStyleString = fontControl.FontStyle.ToString();
+                    this.FontSize = fontControl.FontSize;
                 }
                 StringData = data;
                 // Canvas.GetLeft and GetTop give NaN for a control never positioned on a canvas.
@@ -97,23 +96,23 @@ namespace CustomHardwareMonitor
             {
                 return null;
             }
-            if (valueControl is IValueControl)
+            if (valueControl is IValueControl value)
             {
-                ((IValueControl)valueControl).ColorChenge = valueDatas;
-                ((IValueControl)valueControl).InfoData = HardwareInfo;
+                value.ColorChenge = valueDatas;
+                value.InfoData = HardwareInfo;
             }
-            if (valueControl is IFontControl)
+            if (valueControl is IFontControl fontControl)
             {
 
                 if ("Meiryo UI" == FontName)
                 {
-                    ((IFontControl)valueControl).FontFamily = new FontFamily(FontName);
+                    fontControl.FontFamily = new FontFamily(FontName);
                 }
                 else
                 {
-                    ((IFontControl)valueControl).FontFamily = new FontFamily(MainWindow.ThisDirectryPath + FontName);
+                    fontControl.FontFamily = new FontFamily(MainWindow.ThisDirectryPath + FontName);
                 }
-                ((IFontControl)valueControl).FontWeight = System.Windows.FontWeight.FromOpenTypeWeight(FontWeightValue);
+                fontControl.FontWeight = System.Windows.FontWeight.FromOpenTypeWeight(FontWeightValue);
                 // Any style string other than Oblique or Italic loads as Normal;
                 // FontStyle.ToString writes one of these three names.
                 System.Windows.FontStyle fontStyle = System.Windows.FontStyles.Normal;
@@ -129,8 +128,8 @@ namespace CustomHardwareMonitor
                         fontStyle = System.Windows.FontStyles.Italic;
                         break;
                 }
-                ((IFontControl)valueControl).FontStyle = fontStyle;
-                ((IFontControl)valueControl).FontSize = FontSize;
+                fontControl.FontStyle = fontStyle;
+                fontControl.FontSize = FontSize;
             }
             ((UserControl)valueControl).Height = Height;
             ((UserControl)valueControl).Width = Width;

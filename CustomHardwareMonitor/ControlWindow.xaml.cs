@@ -395,21 +395,22 @@ namespace CustomHardwareMonitor
                 {
                     object obj = Activator.CreateInstance(myAttribute.SettingType);
                     Settings.Add(myAttribute.SettingType, (ISetting)obj);
+                    UserControl panel = (UserControl)obj;
                     if (userControl is IValueControl)
                     {
-                        SettingGrid.Children.Add((UserControl)obj);
-                        Grid.SetRow((UserControl)obj, 0);
-                        ((UserControl)obj).Width = Double.NaN;
-                        ((UserControl)obj).Height = Double.NaN;
-                        ((UserControl)obj).Visibility = Visibility.Hidden;
+                        SettingGrid.Children.Add(panel);
+                        Grid.SetRow(panel, 0);
+                        panel.Width = Double.NaN;
+                        panel.Height = Double.NaN;
+                        panel.Visibility = Visibility.Hidden;
                     }
                     else
                     {
-                        GridBase.Children.Add((UserControl)obj);
-                        Grid.SetRow((UserControl)obj, 1);
-                        ((UserControl)obj).Width = Double.NaN;
-                        ((UserControl)obj).Height = Double.NaN;
-                        ((UserControl)obj).Visibility = Visibility.Hidden;
+                        GridBase.Children.Add(panel);
+                        Grid.SetRow(panel, 1);
+                        panel.Width = Double.NaN;
+                        panel.Height = Double.NaN;
+                        panel.Visibility = Visibility.Hidden;
                     }
                 }
                 // Only one type-specific panel is shown at a time.

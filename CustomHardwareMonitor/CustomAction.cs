@@ -28,9 +28,9 @@ namespace CustomHardwareMonitor
             // in one argument.
             string File_Open_Command = "\"" + Context.Parameters["dir"] + "\\CustomHardwareMonitor.exe\" \"%1\"";
             MessageBox.Show(File_Open_Command);
-            // 0d.ToString() yields "0", so the ProgID is "CustomHardwareMonitor0". Uninstall
-            // builds the same string and must stay in step with this.
-            string ProgID = "CustomHardwareMonitor" + 0d.ToString();
+            // The ProgID is "CustomHardwareMonitor0". Uninstall builds the same string and must
+            // stay in step with this.
+            string ProgID = "CustomHardwareMonitor0";
             string Description = "MyApplication File";
             string Verb = "open";
             string MenuText = "MyApplicationで開く(&O)";
@@ -94,7 +94,7 @@ namespace CustomHardwareMonitor
             // case-insensitive, so "Software" matches "SOFTWARE". A key that is already gone is
             // skipped.
             string Extension = ".cmoni";
-            string ProgID = "CustomHardwareMonitor" + 0d.ToString();
+            string ProgID = "CustomHardwareMonitor0";
             //拡張子キーの消去
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + Extension, false);
             //ProgIDキーの消去

@@ -77,7 +77,7 @@ namespace CustomHardwareMonitor
                         // ValueChenge raised here isn't written back.
                         OkChenge = false;
                         double fontSize = value.FontSize;
-                        FontSizeNumber.NumericValue = (double)value.FontSize;
+                        FontSizeNumber.NumericValue = value.FontSize;
                         OkChenge = true;
                         value.FontStyle = FontStyle;
                         value.FontWeight = FontWeight;
@@ -97,7 +97,7 @@ namespace CustomHardwareMonitor
                 _FontControl.FontSize = numericUpDown.NumericValue;
                 if (_FontControl.FontSize != numericUpDown.NumericValue)
                 {
-                    _FontControl.FontSize = (double)numericUpDown.NumericValue;
+                    _FontControl.FontSize = numericUpDown.NumericValue;
                 }
             }
         }
@@ -239,26 +239,25 @@ namespace CustomHardwareMonitor
         /// </summary>
         internal void Setting()
         {
-            int i = FontComboBox.SelectedIndex;
             FontComboBox.Items.Clear();
             fontFamilies.Clear();
             int index = -1;
-            for (int ii = 0; ii < _MainData.FontNames.Count; ii++)
+            for (int i = 0; i < _MainData.FontNames.Count; i++)
             {
                 System.Windows.Media.FontFamily FontFamily;
-                if (_MainData.FontNames[ii] == "Meiryo UI")
+                if (_MainData.FontNames[i] == "Meiryo UI")
                 {
-                    FontFamily = new System.Windows.Media.FontFamily(_MainData.FontNames[ii]);
+                    FontFamily = new System.Windows.Media.FontFamily(_MainData.FontNames[i]);
                 }
                 else
                 {
-                    FontFamily = new System.Windows.Media.FontFamily(MainWindow.ThisDirectryPath + "\\" + _MainData.FontNames[ii]);
+                    FontFamily = new System.Windows.Media.FontFamily(MainWindow.ThisDirectryPath + "\\" + _MainData.FontNames[i]);
                 }
                 FontComboBox.Items.Add(new ComboBoxItem() { Content = FontManager.FontName(FontFamily), FontFamily = FontFamily });
                 fontFamilies.Add(FontFamily);
                 if (_FontControl.FontFamily.Source == FontFamily.Source)
                 {
-                    index = ii;
+                    index = i;
                 }
             }
             if (index != -1)

@@ -34,7 +34,7 @@ namespace CustomHardwareMonitor
                 CustomHardwareMonitor_mp4.Source = new Uri(name, UriKind.Absolute);
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
                 dispatcherTimer.Tick += new EventHandler(DispatcherTimer_Tick);
-                dispatcherTimer.Start(); ;
+                dispatcherTimer.Start();
                 // A MediaElement must be in Manual mode for Play() and Position changes from code
                 // to take effect.
                 CustomHardwareMonitor_mp4.LoadedBehavior = System.Windows.Controls.MediaState.Manual;

@@ -83,9 +83,9 @@ namespace CustomHardwareMonitor
       this.controlDatas.Clear();
       for (int i = 0; i < this.ValueControls.Count; i++)
       {
-        if (this.ValueControls[i] is IMoveControl)
+        if (this.ValueControls[i] is IMoveControl moveControl)
         {
-          this.controlDatas.Add(new ControlData((IMoveControl)this.ValueControls[i], ((IMoveControl)this.ValueControls[i]).Data));
+          this.controlDatas.Add(new ControlData(moveControl, moveControl.Data));
         }
       }
     }

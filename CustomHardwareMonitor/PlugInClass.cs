@@ -14,7 +14,6 @@ using System.Runtime.Remoting.MetadataServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Application = System.Windows.Application;
-using IAssemblyResolver = Mono.Cecil.IAssemblyResolver;
 
 namespace CustomHardwareMonitor
 {
@@ -122,8 +121,8 @@ namespace CustomHardwareMonitor
             {
                 // Each file gets a resolver that also searches its own folder, so assemblies
                 // placed beside the plugin can be resolved.
-                IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
-                (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
+                DefaultAssemblyResolver assemblyResolver = new DefaultAssemblyResolver();
+                assemblyResolver.AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
 
                 AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
                 Opened.Add(assemblyDefinition);
@@ -223,8 +222,8 @@ namespace CustomHardwareMonitor
             OKMethod.Clear();
             for (int I = 0; I < Path.Length; I++)
             {
-                IAssemblyResolver assemblyResolver = new Mono.Cecil.DefaultAssemblyResolver();
-                (assemblyResolver as Mono.Cecil.DefaultAssemblyResolver).AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
+                DefaultAssemblyResolver assemblyResolver = new DefaultAssemblyResolver();
+                assemblyResolver.AddSearchDirectory(System.IO.Directory.GetParent(Path[I]).FullName);
 
                 AssemblyDefinition assemblyDefinition = AssemblyDefinition.ReadAssembly(Path[I], new ReaderParameters { AssemblyResolver = assemblyResolver });
                 Opened.Add(assemblyDefinition);

@@ -98,7 +98,7 @@ namespace CustomHardwareMonitor.Controls
         {
           this.After = this.TextBox1.Text;
           this.NumericValue = number;
-          this.caretIndex = this.TextBox1.CaretIndex; ;
+          this.caretIndex = this.TextBox1.CaretIndex;
           this.ValueChenge(this);
           this.Chenge = false;
         }
