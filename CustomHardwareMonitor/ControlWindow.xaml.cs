@@ -112,11 +112,11 @@ namespace CustomHardwareMonitor
             // OpenFile lists the layout files opened at startup, one path per line. It is created
             // empty when missing so the read below does not throw, and Close releases the stream
             // File.Create returns.
-            if (!File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")))
+            if (!File.Exists(Path.Combine(App.AppDataPath, "OpenFile")))
             {
-                File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Close();
+                File.Create(Path.Combine(App.AppDataPath, "OpenFile")).Close();
             }
-            List<string> openFiles = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
+            List<string> openFiles = File.ReadAllText(Path.Combine(App.AppDataPath, "OpenFile")).Split('\n').ToList();
             // Walking backwards lets RemoveAt run without shifting entries still to be checked.
             // This drops the empty piece after the trailing newline that Get writes.
             for (int i = openFiles.Count - 1; i >= 0; i--)
@@ -709,11 +709,11 @@ namespace CustomHardwareMonitor
 
         private void AutoOpenCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            if (!File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")))
+            if (!File.Exists(Path.Combine(App.AppDataPath, "OpenFile")))
             {
-                File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Close();
+                File.Create(Path.Combine(App.AppDataPath, "OpenFile")).Close();
             }
-            List<string> openFiles = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile")).Split('\n').ToList();
+            List<string> openFiles = File.ReadAllText(Path.Combine(App.AppDataPath, "OpenFile")).Split('\n').ToList();
             for (int i = openFiles.Count - 1; i >= 0; i--)
             {
                 if (openFiles[i] == "")
@@ -728,7 +728,7 @@ namespace CustomHardwareMonitor
                 if (!AutoOpenCheckBox.IsChecked.Value)
                 {
                     openFiles.Remove(MainWindow.ThisFilePath);
-                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), JoinLines(openFiles));
+                    File.WriteAllText(Path.Combine(App.AppDataPath, "OpenFile"), JoinLines(openFiles));
                 }
             }
             else
@@ -736,7 +736,7 @@ namespace CustomHardwareMonitor
                 if (AutoOpenCheckBox.IsChecked.Value)
                 {
                     openFiles.Add(MainWindow.ThisFilePath);
-                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melvabex", "CustomHardwareMonitor", "OpenFile"), JoinLines(openFiles));
+                    File.WriteAllText(Path.Combine(App.AppDataPath, "OpenFile"), JoinLines(openFiles));
                 }
             }
             MainWindow.MainData.AutoSave = AutoOpenCheckBox.IsChecked.Value;
