@@ -100,12 +100,9 @@ namespace CustomHardwareMonitor
             // Caches the elevation state. The Administrator getter reads this value.
             Ad = IsAdministrator();
 
+            if (!Directory.Exists(AppDataPath))
             {
-                string path = AppDataPath;
-                if (!Directory.Exists(path))
-                {
-                    Directory.CreateDirectory(path);
-                }
+                Directory.CreateDirectory(AppDataPath);
             }
 
             // With no file argument, the default layout in the data folder is opened.

@@ -88,7 +88,7 @@ namespace CustomHardwareMonitor
             {
                 _SettingTarget.ColorChenge.Add(new ValueData() { Value = 0d, BackColor = _SettingTarget.ColorChenge[source].BackColor, FrontColor = _SettingTarget.ColorChenge[source].FrontColor });
             }
-            ValueList.Items.Add(0.ToString() + UnitClass.Units[_SensorType]);
+            ValueList.Items.Add("0" + UnitClass.Units[_SensorType]);
             // Selecting the new item fires SelectionChanged, which loads it into the editor.
             ValueList.SelectedIndex = ValueList.Items.Count - 1;
         }

@@ -135,8 +135,7 @@ namespace CustomHardwareMonitor
                 {
                     HardwareInfo hardware = new HardwareInfo(value, null);
                     datas.HardwareInfo = hardware;
-                    var selectedHardware = datas.HardwareInfo.Hardware;
-                    NameLabel.Content = selectedHardware.Name;
+                    NameLabel.Content = datas.HardwareInfo.Hardware.Name;
                     datas.None = true;
                 }
                 else
